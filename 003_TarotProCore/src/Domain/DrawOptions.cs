@@ -2,13 +2,6 @@ using System;
 
 namespace TarotPro.Core.Domain;
 
-/// <summary>シャッフル方式。現状の自動抽出は DigitalShuffle のみ。</summary>
-public enum DrawMode
-{
-    /// <summary>デジタルシャッフル。</summary>
-    DigitalShuffle,
-}
-
 /// <summary>
 /// 自動抽出のオプション。モード（シャッフル方式）とリバース可否（確率）を持ちます。
 /// 0% はリバースなしの自動抽出、1〜100% は確率どおりリバース。

@@ -14,13 +14,13 @@ namespace TarotPro.Core.Domain
         string ImageFile)
     {
         public bool IsMajor => Arcana == Arcana.Major;
-        public bool IsCourt => Court != CourtRank.なし;
+        public bool IsCourt => Court != CourtRank.None;
         public bool IsAce => Arcana == Arcana.Minor && Number == 1;
         /// <summary>
         /// Any orientation other than 正位置 returns the reversed meaning.
         /// </summary>
         public string Meaning(Orientation orientation) =>
-            orientation == Orientation.正位置 ? UprightMeaning : ReversedMeaning;
+            orientation == Orientation.Upright ? UprightMeaning : ReversedMeaning;
         public string DisplayName => JapaneseName;
     }
 }

@@ -11,9 +11,6 @@ using System.Collections.Generic;
 
 namespace TarotPro.Core.Domain;
 
-/// <summary>元素。</summary>
-public enum TarotElement { None, Fire, Water, Air, Earth }
-
 /// <summary>
 /// 象徴体系の対応表を static に引ける純粋関数群。
 ///

@@ -140,10 +140,10 @@ public sealed class TarotEngine : ITarotEngine
 
         return new DeckIntegrityReport(
             IsValid: isValid,
-            TotalCards: total,
-            MajorArcanaCount: major,
-            MinorArcanaCount: minor,
-            Warnings: warnings);
+            CardCount: total,
+            MajorCount: major,
+            MinorCount: minor,
+            Issues: warnings);
     }
 
     /// <inheritdoc />
@@ -208,17 +208,17 @@ public sealed class TarotEngine : ITarotEngine
         }
 
         return new TarotReading(
-            subject: subject,
-            spread: spread,
-            cards: cards,
-            seed: actualSeed,
-            drawMode: options.Mode,
-            allowReversed: options.AllowReversed,
-            drawnAt: DateTimeOffset.Now,
-            masterVersion: _deck.MasterVersion,
-            engineVersion: _deck.MasterVersion,
-            virtualWarnings: Array.Empty<string>(),
-            reversalMethod: ReversalMethod.Traditional);
+            Subject: subject,
+            Spread: spread,
+            Cards: cards,
+            Seed: actualSeed,
+            Mode: options.Mode,
+            AllowReversed: options.AllowReversed,
+            DrawnAt: DateTimeOffset.Now,
+            DeckId: _deck.MasterVersion,
+            MasterVersion: _deck.MasterVersion,
+            Warnings: Array.Empty<string>(),
+            Reversal: ReversalMethod.Traditional);
     }
 
     /// <inheritdoc />
@@ -299,17 +299,17 @@ public sealed class TarotEngine : ITarotEngine
         }
 
         return new TarotReading(
-            subject: subject,
-            spread: spread,
-            cards: cards,
-            seed: seed,
-            drawMode: DrawMode.Manual,
-            allowReversed: allowReversed,
-            drawnAt: DateTimeOffset.Now,
-            masterVersion: _deck.MasterVersion,
-            engineVersion: _deck.MasterVersion,
-            virtualWarnings: warnings,
-            reversalMethod: ReversalMethod.Traditional);
+            Subject: subject,
+            Spread: spread,
+            Cards: cards,
+            Seed: seed,
+            Mode: DrawMode.Manual,
+            AllowReversed: allowReversed,
+            DrawnAt: DateTimeOffset.Now,
+            DeckId: _deck.MasterVersion,
+            MasterVersion: _deck.MasterVersion,
+            Warnings: warnings,
+            Reversal: ReversalMethod.Traditional);
     }
 
     /// <summary>
@@ -357,13 +357,13 @@ public sealed class TarotEngine : ITarotEngine
         // itself be replayed from its stored seed.
         var newSeed = Random.Shared.NextInt64();
         // The new options always use the digital shuffle and a 50 percent reversal rate, however
-        // the previous reading was made. Only AllowReversed is carried over.
+        // the previous reading was made. AllowReversed and the reversal method are carried over.
         var options = new DrawOptions(
             Mode: DrawMode.DigitalShuffle,
             AllowReversed: previous.AllowReversed,
             ReversedPercent: 50);
 
-        return DrawDigital(previous.Subject, previous.Spread, options, newSeed);
+        return DrawDigital(previous.Subject, previous.Spread, options, newSeed) with { Reversal = previous.Reversal };
     }
 
     /// <summary>
@@ -372,17 +372,17 @@ public sealed class TarotEngine : ITarotEngine
     private static readonly SpreadDefinition SignificatorSpread =
         new SpreadDefinition(
             SpreadId: "TAROT_SIGNIFICATOR",
-            Name: "代表カード",
+            DisplayName: "代表カード",
             Category: "相性",
             Description: "相性・総当たり指標に使う代表カードを1枚引きます。",
-            SpreadScale: 0.72,
+            AspectRatio: 0.72,
             Positions: new[]
             {
                 new SpreadPosition(
                     Index: 1,
                     Name: "代表カード",
-                    ExperiencePositionCode: "Significator",
-                    Description: "その人を象徴する1枚を示す。",
+                    EnglishName: "Significator",
+                    Meaning: "その人を象徴する1枚を示す。",
                     X: 0.5,
                     Y: 0.5,
                     Rotation: 0),
@@ -506,7 +506,7 @@ public sealed class TarotEngine : ITarotEngine
             CardA: ca,
             CardB: cb,
             OverallScore: overall,
-            HeadlineMessage: headline,
+            Headline: headline,
             Themes: themes,
             Notes: notes);
     }
@@ -535,7 +535,7 @@ public sealed class TarotEngine : ITarotEngine
     /// パーソナリティカード一致 72 / それ以外 50（中立）。
     /// </remarks>
     /// <returns>
-    /// スコア（0–100）と、<see cref="CompatibilityTheme.Text"/> にそのまま入れる根拠文。
+    /// スコア（0–100）と、<see cref="CompatibilityTheme.Comment"/> にそのまま入れる根拠文。
     /// </returns>
     private static (int Score, string Text) BirthCardRelation(BirthCardSet a, BirthCardSet b)
     {
