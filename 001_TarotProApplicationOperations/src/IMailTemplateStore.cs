@@ -3,7 +3,7 @@ namespace TarotPro.Application.Operations;
 /// <summary>
 /// メールテンプレートを永続化する抽象。
 /// UI（src/App, ShellWindow）から直接 JSON ファイルを読み書きせず、Application 層契約経由で扱う。
-/// data/mail-templates.json に保存する。
+/// 保存先の JSON ファイルは呼び出し側（アプリのデータフォルダ）が指定する。
 /// </summary>
 public interface IMailTemplateStore
 {

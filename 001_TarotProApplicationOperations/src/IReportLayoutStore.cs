@@ -1,5 +1,6 @@
 /*
- * Contract that loads and saves one ReportLayoutSettings object as a whole.
+ * Contract that loads and saves one ReportLayoutSettings object as a whole. Load returns null
+ * when nothing has been saved.
  */
 namespace TarotPro.Application.Operations;
 
@@ -8,7 +9,7 @@ namespace TarotPro.Application.Operations;
 /// </summary>
 public interface IReportLayoutStore
 {
-    ReportLayoutSettings Load();
+    ReportLayoutSettings? Load();
 
     void Save(ReportLayoutSettings settings);
 }

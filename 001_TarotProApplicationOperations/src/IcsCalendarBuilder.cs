@@ -60,11 +60,11 @@ public static class IcsCalendarBuilder
         sb.Append(text).Append("\r\n");
 
     /// <summary>
-    /// This writes the clock time in the value's own offset, with no Z or TZID, so calendars read
-    /// it as floating time.
+    /// This writes the clock time in the machine's local time zone, the same time the window test
+    /// uses, with no Z or TZID, so calendars read it as floating time.
     /// </summary>
     private static string FormatLocal(DateTimeOffset dt) =>
-        dt.ToString("yyyyMMdd'T'HHmmss", CultureInfo.InvariantCulture);
+        dt.LocalDateTime.ToString("yyyyMMdd'T'HHmmss", CultureInfo.InvariantCulture);
 
     /// <summary>
     /// Backslashes are escaped first so added ones aren't doubled, and CRLF is replaced before LF

@@ -1,18 +1,8 @@
 /*
- * Shared option types for the export contracts: text report formats, card colour themes, sizes and
- * kinds, plus constants naming two premium design themes.
+ * Shared option types for the export contracts: card colour themes, sizes and kinds, plus
+ * constants naming two premium design themes.
  */
 namespace TarotPro.Application.Operations;
-
-/// <summary>テキスト／リッチテキスト出力の表現形式。</summary>
-public enum TextReportFormat
-{
-    /// <summary>保存用テキスト（プレーンテキスト、装飾整形）。</summary>
-    Txt,
-
-    /// <summary>リッチテキスト（印刷用レイアウト）。</summary>
-    Rtf,
-}
 
 /// <summary>日めくり／週間の SNS 投稿カード画像のビジュアルテーマ。</summary>
 public enum SnsCardColorThemeKind

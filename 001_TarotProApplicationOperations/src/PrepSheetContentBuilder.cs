@@ -52,16 +52,16 @@ public static class PrepSheetContentBuilder
         if (customer is null)
         {
             return new PrepSheetAppointmentInput(
-                DisplayName: appointment.CustomerName,
-                AppointmentAt: appointment.ScheduledAt,
+                CustomerName: appointment.CustomerName,
+                ScheduledAt: appointment.ScheduledAt,
                 Theme: appointment.Theme,
                 Status: appointment.Status,
                 Memo: appointment.Memo,
-                LastSessionLabel: null,
-                LastReadingCardsLabel: null,
-                LastTrap: null,
+                LastReadingSummary: null,
+                LastReadingCardsSummary: null,
+                LastCockpitNoteSummary: null,
                 BirthCards: null,
-                ResolutionNote: isAmbiguousMatch
+                UnmatchedReason: isAmbiguousMatch
                     ? "同姓同名の顧客が複数登録されているため、自動での顧客突合を見送りました。顧客管理から対象者を確認し、必要であれば手動で鑑定を実行してください。"
                     : null);
         }
@@ -100,16 +100,16 @@ public static class PrepSheetContentBuilder
         string? lastTrap = lastNote is null ? null : Truncate(lastNote.Text, 220);
 
         return new PrepSheetAppointmentInput(
-            DisplayName: appointment.CustomerName,
-            AppointmentAt: appointment.ScheduledAt,
+            CustomerName: appointment.CustomerName,
+            ScheduledAt: appointment.ScheduledAt,
             Theme: appointment.Theme,
             Status: appointment.Status,
             Memo: appointment.Memo,
-            LastSessionLabel: lastSessionLabel,
-            LastReadingCardsLabel: lastArchivedLabel,
-            LastTrap: lastTrap,
+            LastReadingSummary: lastSessionLabel,
+            LastReadingCardsSummary: lastArchivedLabel,
+            LastCockpitNoteSummary: lastTrap,
             BirthCards: birthCards,
-            ResolutionNote: null);
+            UnmatchedReason: null);
     }
 
     /// <summary>

@@ -16,7 +16,7 @@ public sealed record PrepSheetAppointmentInput(
     string? LastReadingSummary,
     string? LastReadingCardsSummary,
     string? LastCockpitNoteSummary,
-    BirthCardSet BirthCards,
+    BirthCardSet? BirthCards,
     string? UnmatchedReason = null);
 
 /// <summary>

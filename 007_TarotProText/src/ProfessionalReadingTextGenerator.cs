@@ -118,10 +118,10 @@ public sealed class ProfessionalReadingTextGenerator : IProfessionalReadingTextG
 
         var dominant = reading.DominantSuit;
         // There are three outcomes. Minors with a known dominant suit produce the suit line, and a
-        // spread with no minors produces the all-major line. Minors whose DominantSuit is Unknown
+        // spread with no minors produces the all-major line. Minors whose DominantSuit is None
         // produce nothing. An empty card list also takes the all-major branch, because Any finds
         // no minor.
-        if (reading.Cards.Any(c => !c.Card.IsMajor) && dominant != Suit.Unknown)
+        if (reading.Cards.Any(c => !c.Card.IsMajor) && dominant != Suit.None)
         {
             sb.AppendLine($"小アルカナでは{TarotCodes.JapaneseName(dominant)}（{TarotCodes.Element(dominant)}・{TarotCodes.Domain(dominant)}）が目立ちます。"
                         + ReadingMaster.DominantSuitNote(dominant));
@@ -301,8 +301,8 @@ public sealed class ProfessionalReadingTextGenerator : IProfessionalReadingTextG
                 .Select(g => $"{TarotCodes.JapaneseName(g.Key)}{g.Count()}枚")
                 .ToList();
             // The closing note follows reading.DominantSuit rather than the first group above, and
-            // it becomes empty when that suit is Unknown.
-            var dominantNote = reading.DominantSuit != Suit.Unknown
+            // it becomes empty when that suit is None.
+            var dominantNote = reading.DominantSuit != Suit.None
                 ? ReadingMaster.DominantSuitNote(reading.DominantSuit)
                 : "";
             sb.AppendLine($"スートの内訳は{string.Join("・", details)}です。{dominantNote}");

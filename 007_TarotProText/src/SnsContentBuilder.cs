@@ -25,7 +25,7 @@ public static class SnsContentBuilder
         ArgumentNullException.ThrowIfNull(drawn);
 
         var card = drawn.Card;
-        // IsPositive is true only for Upright; every other orientation gives false.
+        // IsReversed is true only for Reversed.
         return new SnsTodayCard(
             date,
             card.CardId,
@@ -33,7 +33,7 @@ public static class SnsContentBuilder
             card.JapaneseName,
             card.EnglishName,
             drawn.OrientationLabel,
-            IsPositive: drawn.Orientation == Orientation.Upright,
+            IsReversed: drawn.Orientation == Orientation.Reversed,
             Keywords: TarotCardText.KeywordsLabel(card));
     }
 
@@ -52,7 +52,7 @@ public static class SnsContentBuilder
                 d.Date,
                 d.Drawn.Card.JapaneseName,
                 d.Drawn.OrientationLabel,
-                IsPositive: d.Drawn.Orientation == Orientation.Upright))
+                IsReversed: d.Drawn.Orientation == Orientation.Reversed))
             .ToArray();
 
         return new SnsWeekFlowCard(weekStart, cards);
