@@ -11,7 +11,7 @@ public static class DrawOptionLabels
 {
     public static readonly (string Label, DrawMode Value)[] DrawModes =
     {
-        ("デジタルシャッフル（乱数・シード再現）", DrawMode.Digital),
+        ("デジタルシャッフル（乱数・シード再現）", DrawMode.DigitalShuffle),
         ("手動入力（実物デッキで引いたカード）", DrawMode.Manual)
     };
 

@@ -86,7 +86,7 @@ public sealed partial class DailyCardViewModel : ObservableObject
             RankLabel: TarotCardText.RankLabel(card),
             OrientationLabel: drawn.OrientationLabel,
             IsReversed: drawn.Orientation == Orientation.Reversed,
-            Keywords: TarotCardText.KeywordsLabel(card),
+            KeywordsText: TarotCardText.KeywordsLabel(card),
             Meaning: card.Meaning(drawn.Orientation));
 
         // The list is cleared every time, so when the library is disabled it stays empty instead

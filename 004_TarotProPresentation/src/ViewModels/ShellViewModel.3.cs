@@ -14,7 +14,6 @@ using TarotPro.Core.Services;
 using TarotPro.Presentation.Models;
 using TarotPro.Rulesets;
 using TarotPro.Application.Operations;
-using TarotPro.Application.Customers;
 using FortuneKit.Application.Customers;
 using FortuneKit.Application.Practice;
 using FortuneKit.Application.Operations;
@@ -99,7 +98,7 @@ public partial class ShellViewModel : FortuneKit.Presentation.ViewModels.Fortune
         return _engine.Analyze(readingA, readingB, birthA, birthB);
     }
 
-    private DrawOptions CompatibilityOptions() => new(DrawMode.SingleCard, AllowReversed, 50);
+    private DrawOptions CompatibilityOptions() => new(DrawMode.DigitalShuffle, AllowReversed, 50);
 
     /// <summary>
     /// An FNV-1a style 64-bit hash over the trimmed name's UTF-16 code units, giving a stable,
@@ -220,7 +219,7 @@ public partial class ShellViewModel : FortuneKit.Presentation.ViewModels.Fortune
                 PreviewPages.Add(p);
             }
             // Falls back to a default label when the selected theme id matches no option.
-            var themeName = DesignThemeOptions.FirstOrDefault(t => t.Id == SelectedDesignThemeId)?.DisplayName ?? "既定";
+            var themeName = PdfDesignThemeOptions.FirstOrDefault(t => t.Id == SelectedDesignThemeId)?.DisplayName ?? "既定";
             PreviewStatus = $"全{pages.Count}ページ ／ デザイン: {themeName}（出力と同じ実ページ）";
         }
         catch (Exception ex)
@@ -385,7 +384,7 @@ public partial class ShellViewModel : FortuneKit.Presentation.ViewModels.Fortune
                 Path.GetTempPath(),
                 exportKind,
                 CurrentProfile(),
-                IsTrialExport: IsTrial,
+                IsTrial: IsTrial,
                 DesignThemeId: SelectedDesignThemeId);
         }
 
@@ -472,7 +471,7 @@ public partial class ShellViewModel : FortuneKit.Presentation.ViewModels.Fortune
                     saveDirectory,
                     exportKind,
                     CurrentProfile(),
-                    IsTrialExport: IsTrial,
+                    IsTrial: IsTrial,
                     DesignThemeId: SelectedDesignThemeId)
                 : new ReportExportRequest(
                     LastReading!.Subject.DisplayName,

@@ -165,8 +165,8 @@ public partial class ShellViewModel : FortuneShellViewModelBase
         var question = (IntakeQuestion ?? string.Empty).Trim();
         var theme = string.IsNullOrWhiteSpace(IntakeThemeText) ? "総合" : IntakeThemeText.Trim();
         // Any draw-mode text containing 手動 anywhere selects manual mode; every other text selects
-        // random.
-        var mode = DrawModeText.Contains("手動", StringComparison.Ordinal) ? DrawMode.Manual : DrawMode.Random;
+        // digital shuffle.
+        var mode = DrawModeText.Contains("手動", StringComparison.Ordinal) ? DrawMode.Manual : DrawMode.DigitalShuffle;
 
         IReadOnlyList<ManualCardEntry>? manual = null;
         if (mode == DrawMode.Manual)
@@ -190,12 +190,12 @@ public partial class ShellViewModel : FortuneShellViewModelBase
     /// </summary>
     private static ReversalMethod ParseReversalMethod(string label) => label switch
     {
-        "弱化" => ReversalMethod.Weakening,
+        "弱化" => ReversalMethod.Weakened,
         "ブロック" => ReversalMethod.Blocked,
-        "内面化" => ReversalMethod.Inward,
+        "内面化" => ReversalMethod.Internalized,
         "対極" => ReversalMethod.Opposite,
-        "過剰" => ReversalMethod.Excess,
-        _ => ReversalMethod.Standard,
+        "過剰" => ReversalMethod.Excessive,
+        _ => ReversalMethod.Traditional,
     };
 
     private static IReadOnlyList<ManualCardEntry> ParseManualCards(string? text)
@@ -356,14 +356,14 @@ public partial class ShellViewModel : FortuneShellViewModelBase
             // reuse the Documents\TarotPro\Exports folder.
             Directory.CreateDirectory(outputDir);
             var request = new TextReportExportRequest(
-                ClientName: LastReading.Subject.DisplayName,
-                ThemeText: IntakeThemeText,
-                SpreadLabel: SelectedSpreadName,
+                CustomerName: LastReading.Subject.DisplayName,
+                Theme: IntakeThemeText,
+                SpreadName: SelectedSpreadName,
                 ReadingText: ReadingEditorText ?? PreviewText ?? string.Empty,
-                ReportLines: BuildReportLines(LastReading),
+                SummaryLines: BuildReportLines(LastReading),
                 OutputDirectory: outputDir,
                 Format: rtf ? TextReportFormat.Rtf : TextReportFormat.PlainText,
-                AppProfile: CurrentProfile());
+                Profile: CurrentProfile());
 
             var result = _textReportExporter.Export(request);
             // The export panel shows both the message and the output path, while the general

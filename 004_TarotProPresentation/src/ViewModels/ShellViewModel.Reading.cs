@@ -18,12 +18,6 @@ public partial class ShellViewModel : FortuneShellViewModelBase
     private static readonly string[] CoreGlossaryTerms = { "大アルカナ", "小アルカナ", "スート", "正位置", "逆位置", "スプレッド", "ケルト十字", "シード" };
     private static readonly char PackedNoteSeparator = '\u001F';
 
-    [ObservableProperty]
-    private string _icsDaysText;
-
-    [ObservableProperty]
-    private string? _icsExportStatus;
-
     partial void OnSelectedScreenChanged(AppScreen value)
     {
         // Assigning SelectedScreen here runs this handler again with the new value, so the return
@@ -56,7 +50,7 @@ public partial class ShellViewModel : FortuneShellViewModelBase
         RefreshBirthCards();
     }
 
-    partial void OnSelectedSpreadIdChanged(string? value)
+    partial void OnSelectedSpreadIdChanged(string value)
     {
         OnPropertyChanged(nameof(SelectedSpreadName));
         RecomputeReading();

@@ -469,7 +469,7 @@ public partial class ShellViewModel : FortuneShellViewModelBase
     /// <summary>
     /// Trial users land on the Reading screen instead of the dashboard.
     /// </summary>
-    protected override void NavigateToDashboard() => SelectedScreen = IsTrial ? AppScreen.Reading : AppScreen.Dashboard;
+    protected override void NavigateToDashboard() => SelectedScreen = IsTrial ? AppScreen.IntakeExecution : AppScreen.Dashboard;
 
     protected override void NavigateToDiagnostics() => SelectedScreen = AppScreen.FirstRunDiagnostics;
 

@@ -42,7 +42,7 @@ public sealed class SpreadPresenter
         Suit dominant = reading.DominantSuit;
         // All on an empty card list is true, so a reading with no cards also gets the major-arcana
         // message.
-        DominantSuitLabel = reading.Cards.All(c => c.Card.IsMajor) || dominant == Suit.Major
+        DominantSuitLabel = reading.Cards.All(c => c.Card.IsMajor) || dominant == Suit.None
             ? "大アルカナ優勢（人生の大きな流れ・転機）"
             : $"{TarotCodes.JapaneseName(dominant)}（{TarotCodes.Element(dominant)}）優勢：{TarotCodes.Domain(dominant)}";
         WarningsText = string.Join("\n", reading.Warnings);
