@@ -523,7 +523,7 @@ public partial class App : System.Windows.Application
         {
             "week" or "week-flow" or "今週の流れ" or "2" => SnsCardTemplateKind.WeekFlow,
             "words" or "card-words" or "カードのことば" or "3" => SnsCardTemplateKind.CardWords,
-            _ => SnsCardTemplateKind.Report,
+            _ => SnsCardTemplateKind.TodayCard,
         };
         var sizeRaw = (sizeText ?? "square").Trim().ToLowerInvariant();
         var size = sizeRaw switch
@@ -581,26 +581,26 @@ public partial class App : System.Windows.Application
         }
         shell.SelectedScreen = key switch
         {
-            "diagnostics" or "first-run" => AppScreen.Diagnostics,
+            "diagnostics" or "first-run" => AppScreen.FirstRunDiagnostics,
             "activation" or "manual-activation" => AppScreen.ManualActivation,
             "dashboard" => AppScreen.Dashboard,
             "dailycard" or "daily-card" or "daily" or "today" => AppScreen.DailyCard,
-            "customers" or "customer" => AppScreen.Customers,
-            "intake" => AppScreen.Intake,
+            "customers" or "customer" => AppScreen.CustomerManagement,
+            "intake" => AppScreen.IntakeExecution,
             "spreadboard" or "board" or "spread" or "meiban" => AppScreen.SpreadBoard,
             "carddetails" or "cards" or "details" => AppScreen.CardDetails,
             "card-encyclopedia" or "cardbook" or "encyclopedia" or "cardencyclopedia" => AppScreen.CardEncyclopedia,
-            "study" or "learning" or "gakushu" => AppScreen.Study,
+            "study" or "learning" or "gakushu" => AppScreen.Learning,
             "overall" or "message" or "overallmessage" => AppScreen.OverallMessage,
             "compatibility" => AppScreen.Compatibility,
-            "editor" or "reading-editor" => AppScreen.ReadingEditor,
-            "pdf" => AppScreen.PdfPreview,
+            "editor" or "reading-editor" => AppScreen.ReadingTextEditor,
+            "pdf" => AppScreen.PdfReport,
             "studio" or "report-studio" => AppScreen.ReportStudio,
-            "bunko" or "library" or "library-viewer" => AppScreen.LibraryArchive,
+            "bunko" or "library" or "library-viewer" => AppScreen.LibraryViewer,
             "cockpit" or "live-cockpit" or "live" => AppScreen.LiveCockpit,
-            "mail-pack" or "mail-reading-pack" or "mail" => AppScreen.MailPack,
+            "mail-pack" or "mail-reading-pack" or "mail" => AppScreen.MailReadingPack,
             "ruleset-settings" or "spreadsettings" or "spread-settings" => AppScreen.SpreadSettings,
-            "master-data" or "master" => AppScreen.MasterData,
+            "master-data" or "master" => AppScreen.MasterDataManagement,
             "practice" or "appointments" => AppScreen.Practice,
             "assistant" or "ai-assistant" or "chat" or "ai" => AppScreen.AiAssistant,
             "social-post" or "socialpost" or "social" or "sns" => AppScreen.SocialPost,

@@ -6,6 +6,7 @@
  * DecodeRequest, FromBase64Url and GetProp, and binds the token to one machine hash. GenerateBatch
  * signs numbered serials with no machine binding. All output goes through Log.
  */
+using System.IO;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;

@@ -5,6 +5,7 @@
  * and key, and otherwise falls back to a key derived from the user and machine. The embedded
  * public key verifies tokens signed with the private key that LicenseCli.GenerateKeys produces.
  */
+using System.IO;
 using FortuneKit.Data.Sqlite;
 using FortuneKit.LocalAi;
 using FortuneKit.Security;

@@ -220,13 +220,13 @@ public static class SnsCardElementBuilder
 
     /// <summary>
     /// Returns the background, main text and secondary text brushes; any theme value other than
-    /// Accent and Light falls to the white-background arm.
+    /// Navy and Kinari falls to the white-background arm.
     /// </summary>
     private static (Brush Background, Brush Foreground, Brush Muted) ThemeColors(SnsCardColorThemeKind theme)
         => theme switch
         {
-            SnsCardColorThemeKind.Accent => (Brush(TarotBrandingAccent()), Brushes.White, Brush(195, 188, 224)),
-            SnsCardColorThemeKind.Light => (Brush(243, 235, 221), Brush(31, 36, 48), Brush(124, 115, 99)),
+            SnsCardColorThemeKind.Navy => (Brush(TarotBrandingAccent()), Brushes.White, Brush(195, 188, 224)),
+            SnsCardColorThemeKind.Kinari => (Brush(243, 235, 221), Brush(31, 36, 48), Brush(124, 115, 99)),
             _ => (Brushes.White, Brush(31, 36, 48), Brush(107, 114, 128)),
         };
 

@@ -62,7 +62,7 @@ public sealed class SnsCardImageExporter : ISnsCardImageExporter
             Width: width,
             Height: height,
             FileSizeBytes: info.Length,
-            Summary: "SNS投稿素材を作成しました。"
+            Message: "SNS投稿素材を作成しました。"
         );
     }
 
@@ -111,10 +111,10 @@ public sealed class SnsCardImageExporter : ISnsCardImageExporter
     }
 
     /// <summary>
-    /// Only the story size gives 1080x1920; every other value gives the 1080x1080 square.
+    /// Only the portrait size gives 1080x1920; every other value gives the 1080x1080 square.
     /// </summary>
     private static (int Width, int Height) SizeOf(SnsCardSizeKind size)
-        => size == SnsCardSizeKind.Story1080x1920 ? (1080, 1920) : (1080, 1080);
+        => size == SnsCardSizeKind.Portrait ? (1080, 1920) : (1080, 1080);
 
     private static void RenderElementToPng(FrameworkElement element, string outputPath, int width, int height)
     {
