@@ -16,9 +16,6 @@ public sealed class ColumnDescriptor
 
     internal ColumnDescriptor(Column column) => _column = column;
 
-    /// <summary>項目どうしの間隔。</summary>
-    public void Spacing(float value) => _column.Spacing = value;
-
     /// <summary>次の項目の入れ物。</summary>
     public IContainer Item()
     {
@@ -35,9 +32,6 @@ public sealed class RowDescriptor
 
     internal RowDescriptor(Row row) => _row = row;
 
-    /// <summary>項目どうしの間隔。</summary>
-    public void Spacing(float value) => _row.Spacing = value;
-
     private IContainer Add(Row.Item item)
     {
         _row.Items.Add(item);
@@ -47,11 +41,8 @@ public sealed class RowDescriptor
     /// <summary>幅 width の項目。</summary>
     public IContainer ConstantItem(float width) => Add(new Row.Item { Constant = width });
 
-    /// <summary>固定幅と中身の幅を引いた残りを size の比で分ける項目。</summary>
-    public IContainer RelativeItem(float size = 1) => Add(new Row.Item { Relative = size });
-
-    /// <summary>中身の幅だけ取る項目。</summary>
-    public IContainer AutoItem() => Add(new Row.Item { Auto = true });
+    /// <summary>固定幅を引いた残りを、ほかの RelativeItem と等分する項目。</summary>
+    public IContainer RelativeItem() => Add(new Row.Item());
 }
 
 /// <summary>表の列とセルを足す。</summary>
@@ -110,7 +101,7 @@ public sealed class TextDescriptor
     private TextSpanDescriptor Add(TextBlock.Span span)
     {
         _block.Spans.Add(span);
-        return new TextSpanDescriptor(_block, span);
+        return new TextSpanDescriptor(span);
     }
 
     /// <summary>文字列。null は空の文字列として扱う。</summary>
@@ -122,22 +113,16 @@ public sealed class TextDescriptor
     /// <summary>文書の総ページ数。</summary>
     public TextSpanDescriptor TotalPages() => Add(new TextBlock.Span { Kind = TextBlock.SpanKind.TotalPages });
 
-    public void AlignLeft() => _block.Align = 0;
-    public void AlignCenter() => _block.Align = 0.5;
+    /// <summary>段落を右寄せにする。</summary>
     public void AlignRight() => _block.Align = 1;
 }
 
 /// <summary>文字列 1 つ分の体裁。どの順に連ねてもよい。</summary>
 public sealed class TextSpanDescriptor
 {
-    private readonly TextBlock _block;
     private readonly TextBlock.Span _span;
 
-    internal TextSpanDescriptor(TextBlock block, TextBlock.Span span)
-    {
-        _block = block;
-        _span = span;
-    }
+    internal TextSpanDescriptor(TextBlock.Span span) => _span = span;
 
     private TextSpanDescriptor With(Func<TextStyle, TextStyle> change)
     {
@@ -146,27 +131,11 @@ public sealed class TextSpanDescriptor
     }
 
     public TextSpanDescriptor FontSize(float size) => With(s => s.FontSize(size));
-    public TextSpanDescriptor FontFamily(string family) => With(s => s.FontFamily(family));
     public TextSpanDescriptor FontColor(string color) => With(s => s.FontColor(color));
     /// <summary>行の高さ（文字サイズの倍率）。</summary>
-    public TextSpanDescriptor LineHeight(float? factor) => With(s => s.LineHeight(factor));
-    /// <summary>字間（文字サイズの倍率）。</summary>
-    public TextSpanDescriptor LetterSpacing(float factor) => With(s => s.LetterSpacing(factor));
-    public TextSpanDescriptor Italic(bool value = true) => With(s => s.Italic(value));
-    public TextSpanDescriptor NormalWeight() => With(s => s.NormalWeight());
-    public TextSpanDescriptor SemiBold() => With(s => s.SemiBold());
-    public TextSpanDescriptor Bold() => With(s => s.Bold());
-
-    /// <summary>この文字列を含む段落の行揃え。</summary>
-    public TextSpanDescriptor AlignLeft() => Align(0);
-    public TextSpanDescriptor AlignCenter() => Align(0.5);
-    public TextSpanDescriptor AlignRight() => Align(1);
-
-    private TextSpanDescriptor Align(double value)
-    {
-        _block.Align = value;
-        return this;
-    }
+    public TextSpanDescriptor LineHeight(float factor) => With(s => s with { LineHeightFactor = factor });
+    public TextSpanDescriptor SemiBold() => With(s => s with { Weight = 600 });
+    public TextSpanDescriptor Bold() => With(s => s with { Weight = 700 });
 }
 
 /// <summary>画像の収め方。</summary>
@@ -180,13 +149,6 @@ public sealed class ImageDescriptor
     public ImageDescriptor FitArea()
     {
         _image.FitArea = true;
-        return this;
-    }
-
-    /// <summary>縦横比を保って、幅いっぱいにする。</summary>
-    public ImageDescriptor FitWidth()
-    {
-        _image.FitArea = false;
         return this;
     }
 }
@@ -213,10 +175,8 @@ public sealed class PageDescriptor
     internal float MarginLeftValue, MarginTopValue, MarginRightValue, MarginBottomValue;
     internal string? Color;
     internal TextStyle TextStyle { get; private set; } = TextStyle.Default;
-    internal ContainerElement HeaderSlot { get; } = new();
     internal ContainerElement ContentSlot { get; } = new();
     internal ContainerElement FooterSlot { get; } = new();
-    internal ContainerElement BackgroundSlot { get; } = new();
     internal ContainerElement ForegroundSlot { get; } = new();
 
     public void Size(PageSize size)
@@ -225,18 +185,9 @@ public sealed class PageDescriptor
         PageHeight = size.Height;
     }
 
-    public void Margin(float value, Unit unit = Unit.Point)
-    {
-        MarginVertical(value, unit);
-        MarginHorizontal(value, unit);
-    }
-
-    public void MarginVertical(float value, Unit unit = Unit.Point) => MarginTopValue = MarginBottomValue = value.ToPoints(unit);
-    public void MarginHorizontal(float value, Unit unit = Unit.Point) => MarginLeftValue = MarginRightValue = value.ToPoints(unit);
-    public void MarginTop(float value, Unit unit = Unit.Point) => MarginTopValue = value.ToPoints(unit);
-    public void MarginBottom(float value, Unit unit = Unit.Point) => MarginBottomValue = value.ToPoints(unit);
-    public void MarginLeft(float value, Unit unit = Unit.Point) => MarginLeftValue = value.ToPoints(unit);
-    public void MarginRight(float value, Unit unit = Unit.Point) => MarginRightValue = value.ToPoints(unit);
+    public void MarginHorizontal(float value) => MarginLeftValue = MarginRightValue = value;
+    public void MarginTop(float value) => MarginTopValue = value;
+    public void MarginBottom(float value) => MarginBottomValue = value;
 
     /// <summary>用紙の地の色。</summary>
     public void PageColor(string color) => Color = color;
@@ -244,19 +195,11 @@ public sealed class PageDescriptor
     /// <summary>このページ記述の中の文字の既定。</summary>
     public void DefaultTextStyle(Func<TextStyle, TextStyle> handler) => TextStyle = handler(TextStyle);
 
-    public void DefaultTextStyle(TextStyle style) => TextStyle = style;
-
-    /// <summary>各ページの上端（余白の内側）。</summary>
-    public IContainer Header() => HeaderSlot;
-
-    /// <summary>見出しと足の間を流れる本文。</summary>
+    /// <summary>足の上を流れる本文。</summary>
     public IContainer Content() => ContentSlot;
 
     /// <summary>各ページの下端（余白の内側）。</summary>
     public IContainer Footer() => FooterSlot;
-
-    /// <summary>各ページの全面（余白を含む）、本文の下に描く層。</summary>
-    public IContainer Background() => BackgroundSlot;
 
     /// <summary>各ページの全面（余白を含む）、本文の上に描く層（透かしなど）。</summary>
     public IContainer Foreground() => ForegroundSlot;

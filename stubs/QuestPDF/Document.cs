@@ -1,9 +1,9 @@
 // Replaces the QuestPDF library: a small stand-in for the QuestPDF members this program calls, drawing with PDFsharp.
 /*
  * A document: the composition callback is kept and run each time the document is generated. The
- * pages of each page descriptor are laid out first (content flows from page to page between the
- * header and the footer), so the total page count is known when the pages are drawn with PDFsharp.
- * Page images are rendered from the finished PDF by PDFtoImage (PDFium).
+ * pages of each page descriptor are laid out first (content flows from page to page above the
+ * footer), so the total page count is known when the pages are drawn with PDFsharp. Page images
+ * are rendered from the finished PDF by PDFtoImage (PDFium) and encoded as PNG.
  */
 using PdfSharp.Drawing;
 using PdfSharp.Pdf;
@@ -32,25 +32,10 @@ public sealed class Document
     /// <summary>PDF ファイルを書き出す。</summary>
     public void GeneratePdf(string filePath) => File.WriteAllBytes(filePath, Render());
 
-    /// <summary>各ページを画像にする（1 ページ 1 つのバイト列）。</summary>
+    /// <summary>各ページを PNG 画像にする（1 ページ 1 つのバイト列）。</summary>
     public IEnumerable<byte[]> GenerateImages(ImageGenerationSettings settings)
     {
         var pdf = Render();
-        var format = settings.ImageFormat switch
-        {
-            ImageFormat.Jpeg => SKEncodedImageFormat.Jpeg,
-            ImageFormat.Webp => SKEncodedImageFormat.Webp,
-            _ => SKEncodedImageFormat.Png,
-        };
-        var quality = settings.ImageCompressionQuality switch
-        {
-            ImageCompressionQuality.Best => 100,
-            ImageCompressionQuality.VeryHigh => 90,
-            ImageCompressionQuality.High => 80,
-            ImageCompressionQuality.Medium => 60,
-            ImageCompressionQuality.Low => 40,
-            _ => 20,
-        };
         var options = new PDFtoImage.RenderOptions(Dpi: settings.RasterDpi, BackgroundColor: SKColors.White);
         // PDFtoImage carries PDFium for Windows, Linux and macOS, the platforms this program runs on.
 #pragma warning disable CA1416
@@ -58,14 +43,14 @@ public sealed class Document
 #pragma warning restore CA1416
         {
             using (bitmap)
-            using (var data = bitmap.Encode(format, quality))
+            using (var data = bitmap.Encode(SKEncodedImageFormat.Png, 80)) // ImageCompressionQuality.High
             {
                 yield return data.ToArray();
             }
         }
     }
 
-    private sealed record PlannedPage(PageDescriptor Descriptor, Element Content, double HeaderHeight, double FooterHeight);
+    private sealed record PlannedPage(PageDescriptor Descriptor, Element Content, double FooterHeight);
 
     private byte[] Render()
     {
@@ -93,10 +78,7 @@ public sealed class Document
                     g.DrawRectangle(Colors.Brush(d.Color), full);
                 }
 
-                d.BackgroundSlot.Draw(ctx, full);
-                d.HeaderSlot.Draw(ctx, new XRect(inner.X, inner.Y, inner.Width, plan.HeaderHeight));
-                plan.Content.Draw(ctx, new XRect(inner.X, inner.Y + plan.HeaderHeight, inner.Width,
-                    inner.Height - plan.HeaderHeight - plan.FooterHeight));
+                plan.Content.Draw(ctx, new XRect(inner.X, inner.Y, inner.Width, inner.Height - plan.FooterHeight));
                 d.FooterSlot.Draw(ctx, new XRect(inner.X, inner.Bottom - plan.FooterHeight, inner.Width, plan.FooterHeight));
                 d.ForegroundSlot.Draw(ctx, full);
             }
@@ -110,21 +92,20 @@ public sealed class Document
     /// <summary>One page descriptor's content cut into the pages it fills.</summary>
     private static IEnumerable<PlannedPage> Flow(PageDescriptor d)
     {
-        foreach (var slot in new[] { d.HeaderSlot, d.ContentSlot, d.FooterSlot, d.BackgroundSlot, d.ForegroundSlot })
+        foreach (var slot in new[] { d.ContentSlot, d.FooterSlot, d.ForegroundSlot })
         {
             slot.ApplyDefaultStyle(d.TextStyle);
         }
 
         var width = d.PageWidth - d.MarginLeftValue - d.MarginRightValue;
-        var header = d.HeaderSlot.Measure(width, double.PositiveInfinity).Height;
         var footer = d.FooterSlot.Measure(width, double.PositiveInfinity).Height;
-        var height = Math.Max(0, d.PageHeight - d.MarginTopValue - d.MarginBottomValue - header - footer);
+        var height = Math.Max(0, d.PageHeight - d.MarginTopValue - d.MarginBottomValue - footer);
 
         Element? rest = d.ContentSlot;
         for (var count = 0; rest is not null && count < MaxPages; count++)
         {
             var (head, tail) = rest.Split(width, height, true);
-            yield return new PlannedPage(d, head ?? rest, header, footer);
+            yield return new PlannedPage(d, head ?? rest, footer);
             rest = head is null || ReferenceEquals(tail, rest) ? null : tail;
         }
     }

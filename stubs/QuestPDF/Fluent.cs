@@ -4,39 +4,35 @@
  * new element as the container for the next call, so a chain reads outside-in:
  * Padding(8).Border(1).Text("…") pads a bordered text.
  *
- * What the stand-in supports (units are points, 1/72 inch; colours are "#RRGGBB" or "#AARRGGBB"):
+ * What the stand-in supports (lengths are points, 1/72 inch; colours are "#RRGGBB" or "#AARRGGBB"):
  *   Document   Document.Create(c => …), c.Page(page => …) (any number of page descriptors, each
  *              flowing onto as many pages as its content needs), GeneratePdf(path),
- *              GenerateImages(new ImageGenerationSettings { RasterDpi, ImageFormat, ImageCompressionQuality })
- *              → one PNG/JPEG/WebP byte[] per page (rendered by PDFtoImage).
- *   Page       Size(PageSizes.A4), Margin/MarginVertical/MarginHorizontal/MarginTop/…(float, Unit = Point),
- *              PageColor(hex), DefaultTextStyle(s => s.FontFamily(..).FontSize(..)) or (TextStyle),
- *              Header(), Content(), Footer() (header and footer are drawn on every page, the content
- *              flows between them), Background(), Foreground() (the whole page, margins included,
- *              under and over everything else, on every page).
- *   Layout     Column(c => { c.Spacing(f); c.Item()… }), Row(r => { r.Spacing(f); r.ConstantItem(w)…;
- *              r.RelativeItem(n = 1)…; r.AutoItem()… }), Table(t => { t.ColumnsDefinition(d => {
+ *              GenerateImages(new ImageGenerationSettings { RasterDpi, ImageFormat = Png,
+ *              ImageCompressionQuality = High }) → one PNG byte[] per page (rendered by PDFtoImage).
+ *   Page       Size(PageSizes.A4), MarginHorizontal/MarginTop/MarginBottom(float), PageColor(hex),
+ *              DefaultTextStyle(s => s.FontFamily(..).FontSize(..).FontColor(..)), Content(), Footer()
+ *              (the footer is drawn on every page, the content flows above it), Foreground() (the
+ *              whole page, margins included, over everything else, on every page).
+ *   Layout     Column(c => c.Item()…), Row(r => { r.ConstantItem(w)…; r.RelativeItem()…; }) (relative
+ *              items share what the constant ones leave), Table(t => { t.ColumnsDefinition(d => {
  *              d.ConstantColumn(w); d.RelativeColumn(n = 1); }); t.Header(h => h.Cell()…);
- *              t.Cell().ColumnSpan(n)… }), Element(c => …), PageBreak() (as a column item).
- *   Decoration Padding, PaddingTop/Bottom/Left/Right/Horizontal/Vertical, Border, BorderTop/Bottom/
- *              Left/Right, BorderColor (after a Border* call), Background, Width, Height, MinHeight,
- *              AlignLeft/AlignCenter/AlignRight, AlignTop/AlignMiddle/AlignBottom, Extend,
- *              ExtendVertical, ExtendHorizontal, ShowEntire, RotateRight (twice = 180°), Rotate(degrees,
- *              clockwise, about the centre of its box).
+ *              t.Cell().ColumnSpan(n)… }), Element(c => …).
+ *   Decoration Padding, PaddingTop/Horizontal/Vertical, Border, BorderTop/Bottom, BorderColor (after
+ *              a Border* call), Background, Width, Height, AlignCenter/AlignRight, AlignMiddle,
+ *              ShowEntire, RotateRight (twice = 180°), Rotate(degrees, clockwise, about the centre of
+ *              its box).
  *   Content    Text(string?) → span; Text(t => { t.Span(s)…; t.CurrentPageNumber(); t.TotalPages();
- *              t.AlignLeft/AlignCenter/AlignRight(); }); a span chains FontSize, FontFamily, FontColor,
- *              LineHeight (factor of the font size), LetterSpacing (factor of the font size), SemiBold,
- *              Bold, NormalWeight, Italic, and AlignLeft/AlignCenter/AlignRight (for its whole paragraph).
- *              TextStyle.Default has the same style methods.
- *              Image(byte[]) (fits the width) with .FitArea() / .FitWidth(); Svg(markup);
+ *              t.AlignRight(); }); a span chains FontSize, FontColor, LineHeight (factor of the font
+ *              size), SemiBold and Bold.
+ *              Image(byte[]) (fits the width) with .FitArea(); Svg(markup);
  *              LineHorizontal(thickness).LineColor(hex).
  * Paging: a column breaks between items, a table between rows (its header rows repeat on every
  * page), a text between lines, a row splits all its items at the same height; ShowEntire moves its
  * content whole to the next page. Something that cannot be split and is taller than a whole page
  * is placed at the top of a page anyway and runs past its end.
  * Fonts: QuestPDF.Drawing.FontManager.RegisterFontWithCustomName(family, stream) registers a
- * TrueType file under a family name (weight and italic are read from the file; call it once per
- * file before generating). A text with a family nobody registered uses the first registered
+ * TrueType file under a family name (its weight is read from the file; call it once per file
+ * before generating). A text with a family nobody registered uses the first registered
  * family, else an installed Mincho (IPA Mincho, Yu Mincho). Do not set PDFsharp's
  * GlobalFontSettings.FontResolver elsewhere: the stand-in installs its own.
  */
@@ -54,15 +50,10 @@ public static class ContainerExtensions
     private static IContainer Pad(IContainer container, float left, float top, float right, float bottom) =>
         container.Put(new Padding { Left = left, Top = top, Right = right, Bottom = bottom });
 
-    public static IContainer Padding(this IContainer container, float value, Unit unit = Unit.Point) =>
-        Pad(container, value.ToPoints(unit), value.ToPoints(unit), value.ToPoints(unit), value.ToPoints(unit));
-
-    public static IContainer PaddingTop(this IContainer container, float value, Unit unit = Unit.Point) => Pad(container, 0, value.ToPoints(unit), 0, 0);
-    public static IContainer PaddingBottom(this IContainer container, float value, Unit unit = Unit.Point) => Pad(container, 0, 0, 0, value.ToPoints(unit));
-    public static IContainer PaddingLeft(this IContainer container, float value, Unit unit = Unit.Point) => Pad(container, value.ToPoints(unit), 0, 0, 0);
-    public static IContainer PaddingRight(this IContainer container, float value, Unit unit = Unit.Point) => Pad(container, 0, 0, value.ToPoints(unit), 0);
-    public static IContainer PaddingHorizontal(this IContainer container, float value, Unit unit = Unit.Point) => Pad(container, value.ToPoints(unit), 0, value.ToPoints(unit), 0);
-    public static IContainer PaddingVertical(this IContainer container, float value, Unit unit = Unit.Point) => Pad(container, 0, value.ToPoints(unit), 0, value.ToPoints(unit));
+    public static IContainer Padding(this IContainer container, float value) => Pad(container, value, value, value, value);
+    public static IContainer PaddingTop(this IContainer container, float value) => Pad(container, 0, value, 0, 0);
+    public static IContainer PaddingHorizontal(this IContainer container, float value) => Pad(container, value, 0, value, 0);
+    public static IContainer PaddingVertical(this IContainer container, float value) => Pad(container, 0, value, 0, value);
 
     private static IContainer Edge(IContainer container, float left, float top, float right, float bottom) =>
         container.Put(new Border { Left = left, Top = top, Right = right, Bottom = bottom });
@@ -70,8 +61,6 @@ public static class ContainerExtensions
     public static IContainer Border(this IContainer container, float value) => Edge(container, value, value, value, value);
     public static IContainer BorderTop(this IContainer container, float value) => Edge(container, 0, value, 0, 0);
     public static IContainer BorderBottom(this IContainer container, float value) => Edge(container, 0, 0, 0, value);
-    public static IContainer BorderLeft(this IContainer container, float value) => Edge(container, value, 0, 0, 0);
-    public static IContainer BorderRight(this IContainer container, float value) => Edge(container, 0, 0, value, 0);
 
     /// <summary>直前の Border* の線の色。</summary>
     public static IContainer BorderColor(this IContainer container, string color)
@@ -87,20 +76,12 @@ public static class ContainerExtensions
 
     public static IContainer Background(this IContainer container, string color) => container.Put(new Background { Color = color });
 
-    public static IContainer Width(this IContainer container, float value, Unit unit = Unit.Point) => container.Put(new Constrained { Width = value.ToPoints(unit) });
-    public static IContainer Height(this IContainer container, float value, Unit unit = Unit.Point) => container.Put(new Constrained { Height = value.ToPoints(unit) });
-    public static IContainer MinHeight(this IContainer container, float value, Unit unit = Unit.Point) => container.Put(new Constrained { MinHeight = value.ToPoints(unit) });
+    public static IContainer Width(this IContainer container, float value) => container.Put(new Constrained { Width = value });
+    public static IContainer Height(this IContainer container, float value) => container.Put(new Constrained { Height = value });
 
-    public static IContainer AlignLeft(this IContainer container) => container.Put(new Alignment { Horizontal = 0 });
     public static IContainer AlignCenter(this IContainer container) => container.Put(new Alignment { Horizontal = 0.5 });
     public static IContainer AlignRight(this IContainer container) => container.Put(new Alignment { Horizontal = 1 });
-    public static IContainer AlignTop(this IContainer container) => container.Put(new Alignment { Vertical = 0 });
     public static IContainer AlignMiddle(this IContainer container) => container.Put(new Alignment { Vertical = 0.5 });
-    public static IContainer AlignBottom(this IContainer container) => container.Put(new Alignment { Vertical = 1 });
-
-    public static IContainer Extend(this IContainer container) => container.Put(new Extend { Horizontal = true, Vertical = true });
-    public static IContainer ExtendVertical(this IContainer container) => container.Put(new Extend { Vertical = true });
-    public static IContainer ExtendHorizontal(this IContainer container) => container.Put(new Extend { Horizontal = true });
 
     /// <summary>中身をページ途中で切らない。収まらなければ次ページへ送る。</summary>
     public static IContainer ShowEntire(this IContainer container) => container.Put(new ShowEntire());
@@ -119,9 +100,6 @@ public static class ContainerExtensions
 
     /// <summary>箱の中心を軸に時計回りに degrees 度回して描く。</summary>
     public static IContainer Rotate(this IContainer container, float degrees) => container.Put(new Rotate { Degrees = degrees });
-
-    /// <summary>ここで改ページする（列の項目として使う）。</summary>
-    public static void PageBreak(this IContainer container) => container.Put(new PageBreak());
 
     /// <summary>入れ物を別のメソッドに渡して中身を作らせる。</summary>
     public static void Element(this IContainer container, Action<IContainer> handler) => handler(container);
@@ -149,7 +127,8 @@ public static class ContainerExtensions
     public static TextSpanDescriptor Text(this IContainer container, string? text)
     {
         var span = new TextBlock.Span { Text = text ?? "" };
-        return new TextSpanDescriptor(container.Put(new TextBlock { Spans = [span] }), span);
+        container.Put(new TextBlock { Spans = [span] });
+        return new TextSpanDescriptor(span);
     }
 
     /// <summary>スタイル違いの文字列やページ番号を並べた段落。</summary>

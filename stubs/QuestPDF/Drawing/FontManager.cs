@@ -1,11 +1,12 @@
 // Replaces the QuestPDF library: a small stand-in for the QuestPDF members this program calls, drawing with PDFsharp.
 /*
- * Font registration and the PDFsharp font resolver behind every text the stand-in draws. Font
- * files are registered under a family name; the weight and italic flag of each file are read from
- * its OS/2 table, so several files (Medium, SemiBold, Bold) make one family. A family that was
- * never registered falls back to the first registered family, else to an installed Japanese font
- * (IPA Mincho or IPA Gothic on Linux, Yu Mincho on Windows). A weight of 600 or more drawn with a
- * lighter file is simulated bold.
+ * Font registration and the PDFsharp font resolver behind every text the stand-in draws (always
+ * upright). Font files are registered under a family name; the weight and italic flag of each file
+ * are read from its OS/2 table, so several files (Medium, SemiBold, Bold) make one family and an
+ * upright file is preferred to an italic one. A family that was never registered falls back to
+ * the first registered family, else to an installed Japanese font (IPA Mincho or IPA Gothic on
+ * Linux, Yu Mincho on Windows). A weight of 600 or more drawn with a lighter file is simulated
+ * bold.
  */
 using System.Buffers.Binary;
 using PdfSharp.Drawing;
@@ -21,7 +22,7 @@ public static class FontManager
 
     private static readonly object Gate = new();
     private static readonly List<(string Family, List<Face> Faces)> Families = [];
-    private static readonly Dictionary<(string, double, int, bool), XFont> FontCache = [];
+    private static readonly Dictionary<(string, double, int), XFont> FontCache = [];
     private static Face? _system;
 
     /// <summary>
@@ -61,18 +62,18 @@ public static class FontManager
         }
     }
 
-    /// <summary>family・サイズ・太さ・斜体の PDFsharp フォント（同じ指定には同じインスタンス）。</summary>
-    internal static XFont GetFont(string? family, double size, int weight, bool italic)
+    /// <summary>family・サイズ・太さの直立の PDFsharp フォント（同じ指定には同じインスタンス）。</summary>
+    internal static XFont GetFont(string? family, double size, int weight)
     {
         lock (Gate)
         {
             GlobalFontSettings.FontResolver ??= Resolver.Instance;
-            var key = (family ?? "", size, weight, italic);
+            var key = (family ?? "", size, weight);
             if (!FontCache.TryGetValue(key, out var font))
             {
                 // The weight travels inside the family name because IFontResolver only hears a
                 // bold flag; Resolver.ResolveTypeface takes it apart again.
-                font = new XFont($"{family}|{weight}", size, italic ? XFontStyleEx.Italic : XFontStyleEx.Regular,
+                font = new XFont($"{family}|{weight}", size, XFontStyleEx.Regular,
                     new XPdfFontOptions(PdfFontEncoding.Unicode));
                 FontCache[key] = font;
             }
@@ -120,11 +121,11 @@ public static class FontManager
                 var faces = Families.Find(f => string.Equals(f.Family, family, StringComparison.OrdinalIgnoreCase)).Faces
                     ?? (Families.Count > 0 ? Families[0].Faces : null);
                 var face = faces?
-                    .OrderBy(f => f.Italic == isItalic ? 0 : 1)
+                    .OrderBy(f => f.Italic ? 1 : 0)
                     .ThenBy(f => Math.Abs(f.Weight - weight))
                     .ThenByDescending(f => f.Weight)
                     .FirstOrDefault() ?? SystemFace();
-                return new FontResolverInfo(face.Name, weight >= 600 && face.Weight < 600, isItalic && !face.Italic);
+                return new FontResolverInfo(face.Name, weight >= 600 && face.Weight < 600, false);
             }
         }
 

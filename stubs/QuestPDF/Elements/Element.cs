@@ -150,16 +150,16 @@ internal sealed class Border : ContainerElement
     }
 }
 
-/// <summary>幅・高さの固定または下限。</summary>
+/// <summary>幅・高さの固定。</summary>
 internal sealed class Constrained : ContainerElement
 {
-    public double? Width, Height, MinHeight;
+    public double? Width, Height;
 
     protected override XSize Inner(double width, double height) =>
         new(Math.Min(Width ?? width, width), Height ?? height);
 
     protected override XSize Outer(XSize child, double width, double height) =>
-        new(Width is { } w ? Math.Min(w, width) : child.Width, Height ?? Math.Max(child.Height, MinHeight ?? 0));
+        new(Width is { } w ? Math.Min(w, width) : child.Width, Height ?? child.Height);
 
     protected override XRect ChildBox(XRect box) =>
         new(box.X, box.Y, Width is { } w ? Math.Min(w, box.Width) : box.Width, Height ?? box.Height);
@@ -185,15 +185,6 @@ internal sealed class Alignment : ContainerElement
     }
 }
 
-/// <summary>空いた広さいっぱいまで伸ばす。</summary>
-internal sealed class Extend : ContainerElement
-{
-    public bool Horizontal, Vertical;
-
-    protected override XSize Outer(XSize child, double width, double height) =>
-        new(Horizontal ? width : child.Width, Vertical && double.IsFinite(height) ? Math.Max(height, child.Height) : child.Height);
-}
-
 /// <summary>ページ途中で切らず、収まらなければ丸ごと次ページへ送る。</summary>
 internal sealed class ShowEntire : ContainerElement
 {
@@ -206,21 +197,6 @@ internal sealed class ShowEntire : ContainerElement
         }
 
         return top ? Child.Split(width, height, true) : (null, this);
-    }
-}
-
-/// <summary>ここで改ページする。次ページでは高さ 0。</summary>
-internal sealed class PageBreak : Element
-{
-    private bool _done;
-
-    public override XSize Measure(double width, double height) => new(0, _done ? 0 : double.PositiveInfinity);
-
-    public override (Element? Head, Element? Tail) Split(double width, double height, bool top) =>
-        _done ? (this, null) : top ? (new PageBreak { _done = true }, null) : (Empty.Instance, new PageBreak { _done = true });
-
-    public override void Draw(PageContext page, XRect box)
-    {
     }
 }
 

@@ -141,7 +141,7 @@ internal sealed class SvgElement : Element
                         _ => 400,
                     };
                     var family = a.GetValueOrDefault("font-family")?.Split(',')[0].Trim().Trim('\'', '"');
-                    var font = FontManager.GetFont(family, a.TryGetValue("font-size", out var fs) ? Number(fs) : 16, weight, false);
+                    var font = FontManager.GetFont(family, a.TryGetValue("font-size", out var fs) ? Number(fs) : 16, weight);
                     var format = a.GetValueOrDefault("text-anchor") switch
                     {
                         "middle" => XStringFormats.BaseLineCenter,

@@ -2,8 +2,8 @@
 /*
  * The three list-like elements. A column stacks items and breaks between them (an item that does
  * not fit is split or moved to the next page). A row puts items side by side: constant widths,
- * the widths of auto items' content, and relative shares of what is left; every item is drawn at
- * the row's full height. A table fills its cells left to right into rows by column span, breaks
+ * and equal shares of what is left for the relative items; every item is drawn at the row's full
+ * height. A table fills its cells left to right into rows by column span, breaks
  * between rows and repeats its header rows at the top of every page it continues onto.
  */
 using PdfSharp.Drawing;
@@ -15,16 +15,14 @@ namespace QuestPDF.Elements;
 internal sealed class Column : Element
 {
     public List<Element> Items { get; init; } = [];
-    public double Spacing;
 
     public override XSize Measure(double width, double height)
     {
         double used = 0, widest = 0;
-        for (var i = 0; i < Items.Count; i++)
+        foreach (var item in Items)
         {
-            var gap = i > 0 ? Spacing : 0;
-            var size = Items[i].Measure(width, Math.Max(0, height - used - gap));
-            used += gap + size.Height;
+            var size = item.Measure(width, Math.Max(0, height - used));
+            used += size.Height;
             widest = Math.Max(widest, size.Width);
         }
 
@@ -36,12 +34,11 @@ internal sealed class Column : Element
         double used = 0;
         for (var i = 0; i < Items.Count; i++)
         {
-            var gap = i > 0 ? Spacing : 0;
-            var rest = Math.Max(0, height - used - gap);
+            var rest = Math.Max(0, height - used);
             var size = Items[i].Measure(width, rest);
             if (size.Height <= rest + Epsilon)
             {
-                used += gap + size.Height;
+                used += size.Height;
                 continue;
             }
 
@@ -65,8 +62,7 @@ internal sealed class Column : Element
                 tailItems.Insert(0, tail);
             }
 
-            return (new Column { Items = headItems, Spacing = Spacing },
-                tailItems.Count == 0 ? null : new Column { Items = tailItems, Spacing = Spacing });
+            return (new Column { Items = headItems }, tailItems.Count == 0 ? null : new Column { Items = tailItems });
         }
 
         return (this, null);
@@ -75,11 +71,11 @@ internal sealed class Column : Element
     public override void Draw(PageContext page, XRect box)
     {
         var y = box.Y;
-        for (var i = 0; i < Items.Count; i++)
+        foreach (var item in Items)
         {
-            var size = Items[i].Measure(box.Width, Math.Max(0, box.Bottom - y));
-            Items[i].Draw(page, new XRect(box.X, y, box.Width, size.Height));
-            y += size.Height + Spacing;
+            var size = item.Measure(box.Width, Math.Max(0, box.Bottom - y));
+            item.Draw(page, new XRect(box.X, y, box.Width, size.Height));
+            y += size.Height;
         }
     }
 
@@ -89,27 +85,24 @@ internal sealed class Column : Element
 /// <summary>横に並べる。</summary>
 internal sealed class Row : Element
 {
-    /// <summary>行の 1 項目：固定幅・中身の幅・残りの幅の比のどれか。</summary>
+    /// <summary>行の 1 項目：固定幅（Constant）か、残りの幅の等分（null）。</summary>
     public sealed class Item : ContainerElement
     {
         public double? Constant;
-        public bool Auto;
-        public double Relative;
     }
 
     public List<Item> Items { get; init; } = [];
-    public double Spacing;
 
-    private double[] Widths(double width, double height)
+    private double[] Widths(double width)
     {
-        var widths = Items.Select(i => i.Constant ?? (i.Auto ? i.Child.Measure(width, height).Width : 0)).ToArray();
-        var weight = Items.Sum(i => i.Constant is null && !i.Auto ? i.Relative : 0);
-        var rest = Math.Max(0, width - widths.Sum() - Spacing * Math.Max(0, Items.Count - 1));
+        var widths = Items.Select(i => i.Constant ?? 0).ToArray();
+        var relative = Items.Count(i => i.Constant is null);
+        var rest = Math.Max(0, width - widths.Sum());
         for (var i = 0; i < Items.Count; i++)
         {
-            if (Items[i].Constant is null && !Items[i].Auto && weight > 0)
+            if (Items[i].Constant is null)
             {
-                widths[i] = rest * Items[i].Relative / weight;
+                widths[i] = rest / relative;
             }
         }
 
@@ -118,9 +111,9 @@ internal sealed class Row : Element
 
     public override XSize Measure(double width, double height)
     {
-        var widths = Widths(width, height);
+        var widths = Widths(width);
         var tallest = Items.Select((item, i) => item.Measure(widths[i], height).Height).DefaultIfEmpty(0).Max();
-        return new XSize(widths.Sum() + Spacing * Math.Max(0, Items.Count - 1), tallest);
+        return new XSize(widths.Sum(), tallest);
     }
 
     /// <summary>All items split at the same height; an item that cannot start here moves the whole row.</summary>
@@ -131,7 +124,7 @@ internal sealed class Row : Element
             return (this, null);
         }
 
-        var widths = Widths(width, height);
+        var widths = Widths(width);
         var heads = new List<Item>();
         var tails = new List<Item>();
         for (var i = 0; i < Items.Count; i++)
@@ -146,17 +139,17 @@ internal sealed class Row : Element
             tails.Add((Item)Items[i].WithChild(tail ?? Empty.Instance));
         }
 
-        return (new Row { Items = heads, Spacing = Spacing }, new Row { Items = tails, Spacing = Spacing });
+        return (new Row { Items = heads }, new Row { Items = tails });
     }
 
     public override void Draw(PageContext page, XRect box)
     {
-        var widths = Widths(box.Width, box.Height);
+        var widths = Widths(box.Width);
         var x = box.X;
         for (var i = 0; i < Items.Count; i++)
         {
             Items[i].Draw(page, new XRect(x, box.Y, widths[i], box.Height));
-            x += widths[i] + Spacing;
+            x += widths[i];
         }
     }
 

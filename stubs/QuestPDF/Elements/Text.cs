@@ -28,7 +28,7 @@ internal sealed class TextBlock : Element
     }
 
     /// <summary>1 つのスタイルを PDFsharp の描画に必要な形にしたもの。</summary>
-    private sealed record Run(XFont Font, XBrush Brush, double LineBox, double Ascent, double Descent, double Spacing);
+    private sealed record Run(XFont Font, XBrush Brush, double LineBox, double Ascent, double Descent);
 
     private sealed record Piece(string Text, Run Run, double Width);
 
@@ -41,10 +41,8 @@ internal sealed class TextBlock : Element
     [ThreadStatic] private static Dictionary<(XFont, string), double>? _widths;
 
     public List<Span> Spans { get; init; } = [];
-    /// <summary>0 = 左寄せ、0.5 = 中央、1 = 右寄せ。</summary>
+    /// <summary>0 = 左寄せ、1 = 右寄せ。</summary>
     public double Align;
-    /// <summary>段落の既定（Text(t => t.DefaultTextStyle(...)) で決まる）。</summary>
-    public TextStyle ParagraphStyle = TextStyle.Default;
 
     private TextStyle _inherited = TextStyle.Default;
     private int _skip;
@@ -97,18 +95,8 @@ internal sealed class TextBlock : Element
             var x = box.X + Math.Max(0, box.Width - line.Width) * Align;
             foreach (var piece in line.Pieces)
             {
-                if (piece.Run.Spacing == 0)
-                {
-                    g.DrawString(piece.Text, piece.Run.Font, piece.Run.Brush, x, y + line.Baseline, XStringFormats.BaseLineLeft);
-                    x += piece.Width;
-                    continue;
-                }
-
-                foreach (var unit in Units(piece.Text))
-                {
-                    g.DrawString(unit, piece.Run.Font, piece.Run.Brush, x, y + line.Baseline, XStringFormats.BaseLineLeft);
-                    x += Width(piece.Run, unit);
-                }
+                g.DrawString(piece.Text, piece.Run.Font, piece.Run.Brush, x, y + line.Baseline, XStringFormats.BaseLineLeft);
+                x += piece.Width;
             }
 
             y += line.Height;
@@ -141,14 +129,14 @@ internal sealed class TextBlock : Element
 
     private Run Resolve(TextStyle style)
     {
-        var s = style.Over(ParagraphStyle).Over(_inherited);
+        var s = style.Over(_inherited);
         var size = s.Size ?? 12;
-        var font = FontManager.GetFont(s.Family, size, s.Weight ?? 400, s.IsItalic ?? false);
+        var font = FontManager.GetFont(s.Family, size, s.Weight ?? 400);
         var em = font.Metrics.UnitsPerEm;
         var ascent = font.Metrics.Ascent * size / em;
         var descent = Math.Abs(font.Metrics.Descent) * size / em;
         var box = s.LineHeightFactor is { } f ? f * size : font.GetHeight();
-        return new Run(font, Colors.Brush(s.Color ?? "#000000"), box, ascent, descent, (s.Spacing ?? 0) * size);
+        return new Run(font, Colors.Brush(s.Color ?? "#000000"), box, ascent, descent);
     }
 
     /// <summary>Splits text into characters, keeping surrogate pairs and combining marks whole.</summary>
@@ -171,7 +159,7 @@ internal sealed class TextBlock : Element
             _widths[(run.Font, unit)] = w;
         }
 
-        return w + run.Spacing;
+        return w;
     }
 
     private static bool IsSpace(string unit) => unit is " " or "\t";
