@@ -438,9 +438,10 @@ public partial class ShellViewModel : FortuneShellViewModelBase
             return;
         }
 
-        // The local list is updated only after the store delete succeeded; the selection then
+        // The local lists are updated only after the store delete succeeded; the selection then
         // moves to the first remaining customer, or null when none is left.
         Customers.Remove(customer);
+        GroupMembers.Remove(GroupMembers.FirstOrDefault(m => m.Customer == customer)!);
         SelectedCustomer = Customers.FirstOrDefault();
         StatusMessage = $"顧客「{customer.DisplayName}」を削除しました。";
     }

@@ -56,6 +56,22 @@ public class ShellReadingTests
     }
 
     [Fact]
+    public void DeletedCustomerLeavesTheGroupMembers()
+    {
+        using var h = new ShellHarness("佐藤 美咲");
+        var shell = h.StartTrial();
+        foreach (var name in new[] { "高橋 健", "" })
+        {
+            shell.IntakeDisplayName = name;
+            shell.CreateCustomerCommand.Execute(null);
+        }
+
+        shell.SelectedCustomer = shell.Customers.Single(c => c.DisplayName == "ご相談者");
+        shell.DeleteSelectedCustomerCommand.Execute(null);
+        Assert.Equal(["高橋 健", "佐藤 美咲"], shell.GroupMembers.Select(m => m.DisplayName));
+    }
+
+    [Fact]
     public async Task ArchiveIsKeptPerCustomerAndReproducesTheDraw()
     {
         using var h = new ShellHarness("依頼 A", "依頼 B");
