@@ -914,7 +914,7 @@ public partial class App : System.Windows.Application
 
         var results = new
         {
-            Result = "PASS",
+            Result = deckReport.IsValid && drawDeterministic && reading is not null && !string.IsNullOrEmpty(preview) ? "PASS" : "FAIL",
             IsTrialAtStartup = shell.IsTrial,
             TrialProductName = trial.ProductName,
             TrialIsLocked = trial.IsLocked,

@@ -2,10 +2,11 @@
  * Central settings for where the app keeps its files and how storage, the local AI helper and
  * backups are configured. Every path sits under the per-user LocalApplicationData folder plus
  * AppDataFolderName. CreateDataOptions lets two environment variables override the database folder
- * and key, and otherwise falls back to a key derived from the user and machine. The embedded
+ * and key, and otherwise uses a random key kept protected for the Windows user. The embedded
  * public key verifies tokens signed with the private key that LicenseCli.GenerateKeys produces.
  */
 using System.IO;
+using System.Security.Cryptography;
 using FortuneKit.Data.Sqlite;
 using FortuneKit.LocalAi;
 using FortuneKit.Security;
@@ -54,13 +55,38 @@ internal static class TarotAppPlatform
             ? Path.Combine(LocalAppDataRoot, "Data")
             : folder.Trim();
         string databasePath = Path.Combine(dataRoot, "tarot-pro.db");
-        // TAROT_PRO_DB_KEY follows the same rule: if it is unset or blank, the derived key is
+        // TAROT_PRO_DB_KEY follows the same rule: if it is unset or blank, the stored local key is
         // used.
         string key = Environment.GetEnvironmentVariable("TAROT_PRO_DB_KEY");
         string databaseKey = string.IsNullOrWhiteSpace(key)
-            ? DeriveLocalDevelopmentKey()
+            ? LoadOrCreateLocalKey(databasePath)
             : key.Trim();
         return new SqliteDataOptions(databasePath, databaseKey);
+    }
+
+    public static string DatabaseKeyPath => Path.Combine(LocalAppDataRoot, "database-key.bin");
+
+    /// <summary>
+    /// Reads the random 32-byte key kept in DatabaseKeyPath, protected for the current Windows user,
+    /// and creates it for a new database. A database made before that file existed keeps the
+    /// derived key, so it still opens.
+    /// </summary>
+    private static string LoadOrCreateLocalKey(string databasePath)
+    {
+        if (File.Exists(DatabaseKeyPath))
+        {
+            return Convert.ToHexString(ProtectedData.Unprotect(File.ReadAllBytes(DatabaseKeyPath), null, DataProtectionScope.CurrentUser));
+        }
+
+        if (File.Exists(databasePath))
+        {
+            return DeriveLocalDevelopmentKey();
+        }
+
+        byte[] secret = RandomNumberGenerator.GetBytes(32);
+        Directory.CreateDirectory(LocalAppDataRoot);
+        File.WriteAllBytes(DatabaseKeyPath, ProtectedData.Protect(secret, null, DataProtectionScope.CurrentUser));
+        return Convert.ToHexString(secret);
     }
 
     /// <summary>

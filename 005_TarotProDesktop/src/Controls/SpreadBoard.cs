@@ -132,8 +132,9 @@ public sealed class SpreadBoard : Canvas
 
             var card = BuildCard(cell, cardW, cardH, CardClickCommand);
             Children.Add(card);
-            SetLeft(card, cx - (cardW / 2));
-            SetTop(card, cy - (cardH / 2));
+            // The card is centred in a container as wide as its caption, below a 4 px margin.
+            SetLeft(card, cx - (Math.Max(cardW + 24, 96) / 2));
+            SetTop(card, cy - (cardH / 2) - 4);
         }
     }
 
