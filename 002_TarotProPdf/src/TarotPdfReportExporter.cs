@@ -881,7 +881,7 @@ public sealed class TarotPdfReportExporter : IReadingReportExporter, IReadingRep
     {
         // Rows are picked by exact group name for each of the three sections, in their original
         // order.
-        var lines = request.SummaryLines;
+        var lines = request.SummaryLines ?? [];
         var quintRows = lines.Where(l => l.Group == "クインテッセンス詳細").ToList();
         var dignityRows = lines.Where(l => l.Group == "ディグニティ詳細").ToList();
         var statsRows = lines.Where(l => l.Group == "引きの分析詳細").ToList();
@@ -975,7 +975,7 @@ public sealed class TarotPdfReportExporter : IReadingReportExporter, IReadingRep
     {
         // Only rows in the spread-guide group are used; each becomes a heading line (Label)
         // followed by a paragraph (Value).
-        var rows = request.SummaryLines.Where(l => l.Group == "スプレッド読みの手引き").ToList();
+        var rows = (request.SummaryLines ?? []).Where(l => l.Group == "スプレッド読みの手引き").ToList();
         if (rows.Count == 0)
         {
             return;

@@ -94,6 +94,16 @@ public sealed class PdfExportTests : IDisposable
     }
 
     [Fact]
+    public async Task Complete_report_without_summary_lines_skips_their_chapters()
+    {
+        var request = Request(SeededReading(), ReportExportKind.Complete) with { SummaryLines = null! };
+
+        var result = await new TarotPdfReportExporter().ExportAsync(request);
+
+        Assert.Contains("鑑定本文", string.Concat(PageTexts(result.OutputPath)));
+    }
+
+    [Fact]
     public async Task Preview_renders_one_png_per_pdf_page()
     {
         var exporter = new TarotPdfReportExporter();
