@@ -58,7 +58,7 @@ public sealed class JsonCockpitNoteStore : ICockpitNoteStore
     {
         lock (_gate)
         {
-            var all = LoadAll();
+            var all = LoadAll(throwOnError: true);
             var list = all.TryGetValue(customerId, out var entries) ? entries : [];
             change(list);
             if (list.Count > 0) all[customerId] = list; else all.Remove(customerId);
@@ -68,9 +68,10 @@ public sealed class JsonCockpitNoteStore : ICockpitNoteStore
     }
 
     /// <summary>
-    /// A missing file, a read error or bad JSON all give no notes.
+    /// A missing file, a read error or bad JSON all give no notes, except for Change, which throws
+    /// rather than overwrite a file it could not read.
     /// </summary>
-    private Dictionary<string, List<CockpitNoteEntry>> LoadAll()
+    private Dictionary<string, List<CockpitNoteEntry>> LoadAll(bool throwOnError = false)
     {
         try
         {
@@ -78,7 +79,7 @@ public sealed class JsonCockpitNoteStore : ICockpitNoteStore
                 ? JsonSerializer.Deserialize<Dictionary<string, List<CockpitNoteEntry>>>(File.ReadAllText(_path), Options) ?? []
                 : [];
         }
-        catch
+        catch when (!throwOnError)
         {
             return [];
         }

@@ -41,7 +41,7 @@ public sealed class JsonReadingArchiveStore : IReadingArchiveStore
     private readonly string _path; private readonly object _gate = new(); private const int MaxEntries = 1000;
     public JsonReadingArchiveStore(string? path = null) => _path = path ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "TarotPro", "reading-archive.json");
     // 同一プロセス内の複数スレッドから追記されても JSON 全体が壊れないよう、ファイル書き込みを直列化する。
-    public void Save(ReadingSnapshot snapshot) { lock (_gate) { var all = LoadAll(); all.Insert(0, snapshot); if (all.Count > MaxEntries) all = all.Take(MaxEntries).ToList(); Directory.CreateDirectory(Path.GetDirectoryName(_path)!); File.WriteAllText(_path, JsonSerializer.Serialize(all, Options)); } }
+    public void Save(ReadingSnapshot snapshot) { lock (_gate) { var all = LoadAll(throwOnError: true); all.Insert(0, snapshot); if (all.Count > MaxEntries) all = all.Take(MaxEntries).ToList(); Directory.CreateDirectory(Path.GetDirectoryName(_path)!); File.WriteAllText(_path, JsonSerializer.Serialize(all, Options)); } }
     /// <summary>
     /// A null or empty customerId lists every customer; otherwise ids must match exactly. The limit
     /// applies after filtering.
@@ -49,9 +49,10 @@ public sealed class JsonReadingArchiveStore : IReadingArchiveStore
     public IReadOnlyList<ReadingSnapshot> List(string? customerId = null, int limit = 200) { var all = LoadAll().OrderByDescending(s => s.SavedAt).AsEnumerable(); if (!string.IsNullOrEmpty(customerId)) all = all.Where(s => s.CustomerId == customerId); return all.Take(limit).ToArray(); }
     public ReadingSnapshot? Get(string id) => LoadAll().FirstOrDefault(s => s.Id == id);
     /// <summary>
-    /// A missing file, a read error or bad JSON all return an empty list.
+    /// A missing file, a read error or bad JSON all return an empty list, except for Save, which
+    /// throws rather than overwrite a file it could not read.
     /// </summary>
-    private List<ReadingSnapshot> LoadAll() { try { return File.Exists(_path) ? JsonSerializer.Deserialize<List<ReadingSnapshot>>(File.ReadAllText(_path), Options) ?? [] : []; } catch { return []; } }
+    private List<ReadingSnapshot> LoadAll(bool throwOnError = false) { try { return File.Exists(_path) ? JsonSerializer.Deserialize<List<ReadingSnapshot>>(File.ReadAllText(_path), Options) ?? [] : []; } catch when (!throwOnError) { return []; } }
     /// <summary>
     /// Web defaults write camelCase names and read property names without regard to case.
     /// </summary>

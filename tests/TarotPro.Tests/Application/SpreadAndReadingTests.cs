@@ -39,6 +39,17 @@ public sealed class SpreadAndReadingTests : TempFolder
     }
 
     [Fact]
+    public void SaveLeavesADamagedArchiveFileAsItIs()
+    {
+        var path = Path.Combine(Dir, "reading-archive.json");
+        File.WriteAllText(path, "[{\"id\":\"R-1\"");
+        var reading = new TarotEngine().DrawDigital(new ReadingSubject("山田", "仕事", "総合"), Catalog().GetRequired("TAROT_THREE_PPF").Spread, new DrawOptions(), 42);
+
+        Assert.ThrowsAny<Exception>(() => new JsonReadingArchiveStore(path).Save(ReadingSnapshot.FromReading(reading, "C-1")));
+        Assert.Equal("[{\"id\":\"R-1\"", File.ReadAllText(path));
+    }
+
+    [Fact]
     public void DailyCardDependsOnlyOnTheDate()
     {
         var date = new DateOnly(2030, 3, 14);

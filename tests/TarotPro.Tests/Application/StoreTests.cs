@@ -26,6 +26,16 @@ public sealed class StoreTests : TempFolder
     }
 
     [Fact]
+    public void ANoteIsNotSavedOverADamagedNotesFile()
+    {
+        var path = Path.Combine(Dir, "cockpit-notes.json");
+        File.WriteAllText(path, "{\"C-1\":[");
+
+        Assert.ThrowsAny<Exception>(() => new JsonCockpitNoteStore(path).Append("C-2", new CockpitNoteEntry(DateTimeOffset.Now, "総合", 50, "別の方", "N-3")));
+        Assert.Equal("{\"C-1\":[", File.ReadAllText(path));
+    }
+
+    [Fact]
     public void MailTemplatesFillMissingPartsWithTheirDefaults()
     {
         var path = Path.Combine(Dir, "mail-templates.json");
