@@ -230,6 +230,11 @@ public partial class ShellViewModel : FortuneKit.Presentation.ViewModels.Fortune
         {
             // Always cleared, even after an error, so later previews are not blocked.
             IsPreviewBusy = false;
+            if (_previewRerunPending)
+            {
+                _previewRerunPending = false;
+                _ = RefreshPreviewAsync(_previewKind);
+            }
         }
     }
 
@@ -240,6 +245,8 @@ public partial class ShellViewModel : FortuneKit.Presentation.ViewModels.Fortune
         // on a fresh screen does no rendering work.
         if (PreviewPages.Count > 0 || IsPreviewBusy)
         {
+            // A render already running keeps the old design, so it is run again when it ends.
+            _previewRerunPending = IsPreviewBusy;
             // Fire-and-forget: the task is discarded and not awaited.
             _ = RefreshPreviewAsync(_previewKind);
         }

@@ -234,7 +234,7 @@ public partial class ShellViewModel : FortuneShellViewModelBase
     private void LoadCustomers()
     {
         // The list is cleared before loading, so a failure in the store or the search leaves it
-        // empty rather than stale; such failures are swallowed here.
+        // empty rather than stale; such failures are shown in the status line.
         Customers.Clear();
         try
         {
@@ -254,8 +254,9 @@ public partial class ShellViewModel : FortuneShellViewModelBase
                     string.IsNullOrWhiteSpace(row.LastReadingTheme) ? "未実行" : row.LastReadingTheme));
             }
         }
-        catch
+        catch (Exception ex)
         {
+            StatusMessage = "顧客データの読み込みに失敗しました: " + ex.Message;
         }
 
         // Sample customers are added only when nothing was loaded and the process was started with
@@ -296,7 +297,7 @@ public partial class ShellViewModel : FortuneShellViewModelBase
         if (customer is null) return;
         IntakeDisplayName = customer.DisplayName;
         // The birth date is written in the first pattern that TryParseBirth tries.
-        IntakeBirthDateText = customer.BirthDate.ToString("yyyy/MM/dd");
+        IntakeBirthDateText = customer.BirthDate.ToString("yyyy/MM/dd", System.Globalization.CultureInfo.InvariantCulture);
         IntakeGenderText = customer.GenderLabel;
     }
 

@@ -285,6 +285,7 @@ public partial class ShellViewModel : FortuneShellViewModelBase
     /// </summary>
     public ObservableCollection<byte[]> PreviewPages { get; } = new();
     private string _previewKind = "standard";
+    private bool _previewRerunPending;
 
     /// <summary>
     /// Hashtag seeds supplied to the base class's social post generation.
