@@ -64,18 +64,17 @@ internal static class TarotAppPlatform
         return new SqliteDataOptions(databasePath, databaseKey);
     }
 
-    public static string DatabaseKeyPath => Path.Combine(LocalAppDataRoot, "database-key.bin");
-
     /// <summary>
-    /// Reads the random 32-byte key kept in DatabaseKeyPath, protected for the current Windows user,
+    /// Reads the random 32-byte key kept in database-key.bin, protected for the current Windows user,
     /// and creates it for a new database. A database made before that file existed keeps the
     /// derived key, so it still opens.
     /// </summary>
     private static string LoadOrCreateLocalKey(string databasePath)
     {
-        if (File.Exists(DatabaseKeyPath))
+        string keyPath = Path.Combine(LocalAppDataRoot, "database-key.bin");
+        if (File.Exists(keyPath))
         {
-            return Convert.ToHexString(ProtectedData.Unprotect(File.ReadAllBytes(DatabaseKeyPath), null, DataProtectionScope.CurrentUser));
+            return Convert.ToHexString(ProtectedData.Unprotect(File.ReadAllBytes(keyPath), null, DataProtectionScope.CurrentUser));
         }
 
         if (File.Exists(databasePath))
@@ -85,7 +84,7 @@ internal static class TarotAppPlatform
 
         byte[] secret = RandomNumberGenerator.GetBytes(32);
         Directory.CreateDirectory(LocalAppDataRoot);
-        File.WriteAllBytes(DatabaseKeyPath, ProtectedData.Protect(secret, null, DataProtectionScope.CurrentUser));
+        File.WriteAllBytes(keyPath, ProtectedData.Protect(secret, null, DataProtectionScope.CurrentUser));
         return Convert.ToHexString(secret);
     }
 
