@@ -8,7 +8,7 @@ namespace TarotPro.Application.Operations;
 
 /// <summary>
 /// 日めくり Today や週間フローの画像投稿カードを PNG で書き出す抽象。
-/// UI は B4（DateOnly + カードindex 決定論で再現）を描画リクエストに用意して渡す。
+/// UI は日めくり Today（DateOnly + カードindex 決定論で再現）を描画リクエストに用意して渡す。
 /// src/App には逆参照しない。
 /// </summary>
 public interface ISnsCardImageExporter

@@ -43,10 +43,10 @@ public enum SnsCardSizeKind
 /// <summary>画像投稿カードの種別。</summary>
 public enum SnsCardTemplateKind
 {
-    /// <summary>日めくり Today（B4）をカード画像化。</summary>
+    /// <summary>日めくり Todayをカード画像化。</summary>
     TodayCard = 1,
 
-    /// <summary>週間フロー（B5）をカード画像化。</summary>
+    /// <summary>週間フローをカード画像化。</summary>
     WeekFlow = 2,
 
     /// <summary>単カードに言葉をのせるカード画像。</summary>

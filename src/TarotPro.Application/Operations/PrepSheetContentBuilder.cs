@@ -97,7 +97,7 @@ public static class PrepSheetContentBuilder
         }
 
         // The last note is shown as an excerpt: trimmed and capped at 220 characters.
-        string? lastTrap = lastNote is null ? null : Truncate(lastNote.Text, 220);
+        string? lastNoteSummary = lastNote is null ? null : Truncate(lastNote.Text, 220);
 
         return new PrepSheetAppointmentInput(
             CustomerName: appointment.CustomerName,
@@ -107,7 +107,7 @@ public static class PrepSheetContentBuilder
             Memo: appointment.Memo,
             LastReadingSummary: lastSessionLabel,
             LastReadingCardsSummary: lastArchivedLabel,
-            LastCockpitNoteSummary: lastTrap,
+            LastCockpitNoteSummary: lastNoteSummary,
             BirthCards: birthCards,
             UnmatchedReason: null);
     }

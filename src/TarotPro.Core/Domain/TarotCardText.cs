@@ -14,7 +14,7 @@ namespace TarotPro.Core.Domain
             // Blanks are filtered after taking three, so a blank among them shortens the label;
             // null keywords give an empty string.
             var ks = card.Keywords?.Take(3).Where(k => !string.IsNullOrWhiteSpace(k)).ToList()
-                     ?? new System.Collections.Generic.List<string>();
+                     ?? new List<string>();
             return ks.Count == 0 ? "" : string.Join("・", ks);
         }
 

@@ -4,7 +4,6 @@
  * contents of Cards as given. The signature string also depends on that order. The other records
  * only carry audit, dignity and quintessence results.
  */
-using TarotPro.Core.Domain;
 namespace TarotPro.Core.Domain;
 
 /// <summary>

@@ -37,10 +37,10 @@ public static class ElementalDignityAnalyzer
             var rels = new List<string>();
             foreach (var neighbor in neighbors)
             {
-                var nel = TarotCorrespondences.ElementOf(neighbor.Card);
-                var (rel, weight) = TarotCorrespondences.Relate(element, nel);
+                var neighborElement = TarotCorrespondences.ElementOf(neighbor.Card);
+                var (rel, weight) = TarotCorrespondences.Relate(element, neighborElement);
                 sum += weight;
-                rels.Add($"{neighbor.Card.JapaneseName}（{TarotCorrespondences.Label(nel)}・{rel}）");
+                rels.Add($"{neighbor.Card.JapaneseName}（{TarotCorrespondences.Label(neighborElement)}・{rel}）");
             }
 
             string label, desc;

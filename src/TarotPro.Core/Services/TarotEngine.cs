@@ -334,7 +334,7 @@ public sealed class TarotEngine : ITarotEngine
                 }
                 // The orientation's integer value is folded in after its card id, so the same card
                 // in another orientation changes the seed.
-                h ^= (ulong)(int)entry.Orientation;
+                h ^= (ulong)entry.Orientation;
                 h *= 1099511628211UL;
             }
             if (entries.Count == 0)

@@ -23,16 +23,16 @@ public static class TarotNumerology
         // total to 37. That folds to 10, so the birth number is 1.
         var spirit = ReduceTo22(AllDigits(birth.Month) + AllDigits(birth.Day) + AllDigits(birth.Year));
         var birthDigit = ReduceToSingleDigit(spirit);
-        var onePerson = ReduceTo22(AllDigits(birth.Month) + AllDigits(birth.Day) + AllDigits(year));
+        var yearNumber = ReduceTo22(AllDigits(birth.Month) + AllDigits(birth.Day) + AllDigits(year));
 
-        var bd = Major(deck, birthDigit);
-        var sc = Major(deck, spirit);
-        var op = Major(deck, onePerson);
+        var birthCard = Major(deck, birthDigit);
+        var spiritCard = Major(deck, spirit);
+        var yearCard = Major(deck, yearNumber);
 
         return new BirthCardSet(
-            birthDigit, bd.JapaneseName, bd.CardId,
-            spirit, sc.JapaneseName, sc.CardId,
-            onePerson, op.JapaneseName, op.CardId, year);
+            birthDigit, birthCard.JapaneseName, birthCard.CardId,
+            spirit, spiritCard.JapaneseName, spiritCard.CardId,
+            yearNumber, yearCard.JapaneseName, yearCard.CardId, year);
     }
 
     /// <summary>22以下まで折り畳み（22 は愚者の0に丸める）。</summary>
