@@ -24,7 +24,7 @@ namespace TarotPro.Presentation.ViewModels;
 public sealed partial class DailyCardViewModel : ObservableObject
 {
     private readonly ITarotEngine _engine;
-    private readonly Rulesets.ISpreadCatalog _spreadCatalog;
+    private readonly ISpreadCatalog _spreadCatalog;
 
     [ObservableProperty] private DateOnly _selectedDate;
     [ObservableProperty] private string _selectedDateText;
@@ -33,7 +33,7 @@ public sealed partial class DailyCardViewModel : ObservableObject
 
     public ObservableCollection<PremiumReadingEntry> LibraryEntries { get; } = new();
 
-    public DailyCardViewModel(ITarotEngine engine, Rulesets.ISpreadCatalog spreadCatalog)
+    public DailyCardViewModel(ITarotEngine engine, ISpreadCatalog spreadCatalog)
     {
         _engine = engine;
         _spreadCatalog = spreadCatalog;

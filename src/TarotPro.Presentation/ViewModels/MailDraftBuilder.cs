@@ -87,7 +87,7 @@ public static class MailDraftBuilder
 
     public static MailDraftResult Build(string readingText, string categoryId, int targetChars)
     {
-        var opt = ResolveCategory(categoryId);
+        var category = ResolveCategory(categoryId);
         // Blank sections and any section whose heading contains the fixed phrase are dropped
         // before any length is counted.
         var sections = ReadingTextSections.Split(readingText)
@@ -107,22 +107,22 @@ public static class MailDraftBuilder
         // Ties go to the lowest index, because OrderByDescending is a stable sort.
         var longestIndex = Enumerable.Range(0, sections.Count).OrderByDescending(i => SectionLength(sections[i])).First();
 
-        var (st, usedIndex) = SelectByPriority(sections, opt.PriorityKeywords, lower, upper, excludeIndex: longestIndex);
-        HashSet<int> usedIndex2;
-        if (st >= lower)
+        var (firstTotal, firstUsed) = SelectByPriority(sections, category.PriorityKeywords, lower, upper, excludeIndex: longestIndex);
+        HashSet<int> chosenIndexes;
+        if (firstTotal >= lower)
         {
-            usedIndex2 = usedIndex;
+            chosenIndexes = firstUsed;
         }
         else
         {
-            var (st2, usedIndex3) = SelectByPriority(sections, opt.PriorityKeywords, lower, upper, mandatoryIndex: longestIndex);
+            var (retryTotal, retryUsed) = SelectByPriority(sections, category.PriorityKeywords, lower, upper, mandatoryIndex: longestIndex);
             // The retry replaces the first run only when it is strictly longer; on an equal total,
             // the run without the longest section is kept.
-            usedIndex2 = st2 > st ? usedIndex3 : usedIndex;
+            chosenIndexes = retryTotal > firstTotal ? retryUsed : firstUsed;
         }
 
         // Filtering by index keeps reading order, not priority order.
-        var used = sections.Where((_, i) => usedIndex2.Contains(i)).ToList();
+        var used = sections.Where((_, i) => chosenIndexes.Contains(i)).ToList();
         // The "\n\n" separators are not counted during selection, so CharCount exceeds the
         // selected total by 2 per extra section; for example, two 400-character sections give 802.
         var text = string.Join("\n\n", used.Select(s => s.Heading + "\n" + s.Body));

@@ -122,9 +122,9 @@ public sealed partial class ReportStudioViewModel : ObservableObject
             foreach (var setting in saved)
             {
                 if (order.Contains(setting.Key)) continue;
-                // The double negative keeps only keys that exist in the catalog, so saved keys
-                // that are no longer in the catalog are dropped.
-                if (!catalog.All(c => c.Key != setting.Key)) // 本章キー
+                // Only keys that exist in the catalog are kept, so saved keys that are no longer in
+                // the catalog are dropped.
+                if (catalog.Any(c => c.Key == setting.Key)) // 本章キー
                 {
                     order.Add(setting.Key);
                     byKey[setting.Key] = setting.Enabled;

@@ -103,8 +103,8 @@ public partial class ShellViewModel : FortuneShellViewModelBase
     {
         // Both local lookups scan the engine deck by card id and yield an empty string when the id
         // is not found, so a missing card never stops the lines from being built.
-        string ImageOf(string cardId) => _engine.Deck.Cards.FirstOrDefault(g => g.CardId == cardId)?.ImageFile ?? "";
-        string MeaningOf(string cardId) => _engine.Deck.Cards.FirstOrDefault(i => i.CardId == cardId)?.UprightMeaning ?? "";
+        string ImageOf(string cardId) => _engine.Deck.Cards.FirstOrDefault(c => c.CardId == cardId)?.ImageFile ?? "";
+        string MeaningOf(string cardId) => _engine.Deck.Cards.FirstOrDefault(c => c.CardId == cardId)?.UprightMeaning ?? "";
 
         var customer = SelectedCustomer;
         // Birth cards are built only for the selected customer, and only when that customer's
@@ -202,7 +202,7 @@ public partial class ShellViewModel : FortuneShellViewModelBase
     {
         var result = new List<ManualCardEntry>();
         // CRLF is normalised first so text pasted from any editor splits into the same lines.
-        foreach (var raw in (text ?? string.Empty).Replace("\r\n", "\n").Split('\n'))
+        foreach (var raw in text.Replace("\r\n", "\n").Split('\n'))
         {
             var line = raw.Trim();
             if (line.Length == 0)
@@ -305,7 +305,7 @@ public partial class ShellViewModel : FortuneShellViewModelBase
     private static string FirstLines(string? text, int lines)
     {
         if (string.IsNullOrWhiteSpace(text)) return "（鑑定文は未生成です）";
-        return string.Join("\n", (text ?? string.Empty).Replace("\r\n", "\n").Split('\n').Where(l => l.Trim().Length > 0).Take(lines));
+        return string.Join("\n", text.Replace("\r\n", "\n").Split('\n').Where(l => l.Trim().Length > 0).Take(lines));
     }
 
     // ===== 表示用ユーティリティ =====

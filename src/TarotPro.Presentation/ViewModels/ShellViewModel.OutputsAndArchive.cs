@@ -478,11 +478,11 @@ public partial class ShellViewModel : FortuneShellViewModelBase
     /// <summary>質問に含まれるガイドキーワードから、FAQ（参考資料）の関連項目を選ぶ。見つからなければ既定の2項目を返す。</summary>
     private static List<string> SelectRelevantFaq(string question)
     {
-        // An entry's score is how many of its Item1 keywords appear in the question, matched by
+        // An entry's score is how many of its Keywords appear in the question, matched by
         // case-sensitive ordinal comparison. Zero scores are dropped and the two highest are kept;
         // the stable sort keeps catalog order on ties.
         var hits = MasterCatalog.Faq
-            .Select(e => (Entry: e.Item2, Score: e.Item1.Count(k => question.Contains(k, StringComparison.Ordinal))))
+            .Select(e => (Entry: e.Answer, Score: e.Keywords.Count(k => question.Contains(k, StringComparison.Ordinal))))
             .Where(x => x.Score > 0)
             .OrderByDescending(x => x.Score)
             .Take(2)
@@ -491,7 +491,7 @@ public partial class ShellViewModel : FortuneShellViewModelBase
         if (hits.Count == 0)
         {
             // When no keyword matches, it falls back to the catalog entries at positions 0 and 4.
-            hits = new List<string> { MasterCatalog.Faq[0].Item2, MasterCatalog.Faq[4].Item2 };
+            hits = new List<string> { MasterCatalog.Faq[0].Answer, MasterCatalog.Faq[4].Answer };
         }
         return hits;
     }

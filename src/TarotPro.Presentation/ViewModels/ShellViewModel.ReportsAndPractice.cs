@@ -19,9 +19,6 @@ using FortuneKit.Application.Practice;
 using FortuneKit.Application.Operations;
 using FortuneKit.Domain;
 using FortuneKit.Diagnostics;
-using ExportPdfReportUseCase=FortuneKit.Application.Operations.ExportPdfReportUseCase;
-using IReadingReportPreviewer=FortuneKit.Application.Operations.IReadingReportPreviewer;
-using PolishReadingTextUseCase=FortuneKit.Application.Operations.PolishReadingTextUseCase;
 
 namespace TarotPro.Presentation.ViewModels;
 
@@ -544,7 +541,7 @@ public partial class ShellViewModel : FortuneKit.Presentation.ViewModels.Fortune
         var row = new CustomerListItem(
             $"C-{DateTime.Now:HHmmssfff}", name, "", birth, null,
             GenderLabel(gender), "未実行");
-        var savedToDb = false;
+        var saveFailed = false;
 
         try
         {
@@ -558,7 +555,7 @@ public partial class ShellViewModel : FortuneKit.Presentation.ViewModels.Fortune
         {
             // Set when the save throws, so the failure text below is not replaced by the success
             // message.
-            savedToDb = true; // DB未接続でも一覧には出す
+            saveFailed = true; // DB未接続でも一覧には出す
             StatusMessage = "DB保存に失敗したため一覧のみへ追加しました: " + ex.Message;
         }
 
@@ -567,7 +564,7 @@ public partial class ShellViewModel : FortuneKit.Presentation.ViewModels.Fortune
         Customers.Insert(0, row);
         GroupMembers.Insert(0, new SelectableMember(row));
         SelectedCustomer = row;
-        if (!savedToDb)
+        if (!saveFailed)
         {
             StatusMessage = $"顧客「{name}」を登録しました。";
         }

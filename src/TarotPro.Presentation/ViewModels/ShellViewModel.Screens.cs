@@ -35,7 +35,7 @@ public partial class ShellViewModel : FortuneShellViewModelBase
 {
     public ObservableCollection<AppointmentDto> Appointments { get; }
 
-    /// <summary>互換属性名（PoC の <c>SelectedRuleSetId</c>）。</summary>
+    /// <summary>互換属性名（<c>SelectedRuleSetId</c>）。</summary>
     public string SelectedRuleSetId
     {
         // Both accessors go straight to SelectedSpreadId, so binding either name reads and changes
@@ -627,15 +627,15 @@ public partial class ShellViewModel : FortuneShellViewModelBase
     {
         // The intake request is reused and only its seed is replaced, so the same question drawn
         // with another seed can be compared.
-        var warmup = BuildReadingRequestFromIntake(out _);
-        if (warmup is null)
+        var intakeRequest = BuildReadingRequestFromIntake(out _);
+        if (intakeRequest is null)
         {
             return;
         }
 
         try
         {
-            var request = warmup with { Seed = seed };
+            var request = intakeRequest with { Seed = seed };
             var output = _executeReading.Execute(request);
             LastReading = output.Reading;
             PreviewText = ApplyTrialTextCap(output.ReadingText);
@@ -690,13 +690,13 @@ public partial class ShellViewModel : FortuneShellViewModelBase
             Seed = redrawn.Seed;
 
             // 鑑定文は鑑定入力と新しいシードから作り直し、テキストだけを使う。
-            var warmup = BuildReadingRequestFromIntake(out _);
+            var intakeRequest = BuildReadingRequestFromIntake(out _);
             // The intake request is run again with the new seed only to get the text, and the
             // reading it returns is discarded, so LastReading stays the engine's redraw. A blocked
             // intake leaves the old text in place.
-            var regenerated = warmup is null
+            var regenerated = intakeRequest is null
                 ? null
-                : ApplyTrialTextCap(_executeReading.Execute(warmup with { Seed = redrawn.Seed }).ReadingText);
+                : ApplyTrialTextCap(_executeReading.Execute(intakeRequest with { Seed = redrawn.Seed }).ReadingText);
             if (regenerated is not null)
             {
                 PreviewText = regenerated;

@@ -54,7 +54,7 @@ public static class SpreadLayoutSvgBuilder
             // as upright.
             var reversed = r.Orientation == "逆位置";
             // "強化" is drawn in purple, "弱化" in the red tone, and any other dignity text in ink.
-            var dignity = r.Dignity == "強化" ? Purple : r.Dignity == "弱化" ? Enji : Ink;
+            var dignityColor = r.Dignity == "強化" ? Purple : r.Dignity == "弱化" ? Enji : Ink;
             sb.Append($"<text x='{F(16)}' y='{F(rowY + 12)}' font-size='10.5' fill='{Ink}'>{r.PositionIndex}</text>");
             sb.Append($"<text x='{F(34)}' y='{F(rowY + 12)}' font-size='10.5' fill='{Ink}'>{Esc("位　" + Trunc(r.PositionName, 4))}</text>");
             sb.Append($"<text x='{F(112)}' y='{F(rowY + 12)}' font-size='11' font-weight='bold' fill='{(reversed ? Enji : Navy)}'>{Esc(Trunc(r.CardName, 8))}</text>");
@@ -62,7 +62,7 @@ public static class SpreadLayoutSvgBuilder
             sb.Append($"<text x='{F(248)}' y='{F(rowY + 12)}' font-size='10' fill='{Ink}'>{Esc(Trunc(r.Astrology, 12))}</text>");
             // The dignity column is right-aligned on the table's right edge at x = 544 through
             // text-anchor end.
-            sb.Append($"<text x='{F(544)}' y='{F(rowY + 12)}' text-anchor='end' font-size='10.5' fill='{dignity}'>{Esc(r.Dignity)}</text>");
+            sb.Append($"<text x='{F(544)}' y='{F(rowY + 12)}' text-anchor='end' font-size='10.5' fill='{dignityColor}'>{Esc(r.Dignity)}</text>");
             sb.Append($"<line x1='{F(16)}' y1='{F(rowY + 18)}' x2='{F(544)}' y2='{F(rowY + 18)}' stroke='{Line}' stroke-width='0.4'/>");
         }
 
@@ -113,9 +113,9 @@ public static class SpreadLayoutSvgBuilder
         var aspect = p.AspectRatio <= 0 ? 1 : p.AspectRatio;
         var width = 640;
         var height = width / aspect;
-        var smallScale = 110d;
+        var cardShortSide = 110d;
         // Upright cards are drawn 110 × 170.5 and landscape cards have those sides swapped.
-        var largeScale = smallScale * 1.55d;
+        var cardLongSide = cardShortSide * 1.55d;
         double leftMargin = 24;
         // Cell X and Y are fractions of the usable area: spanX = 592, so X = 0.5 places the centre
         // at 24 + 296 = 320, and Y maps into the space between a 24-unit top and bottom margin.
@@ -132,13 +132,13 @@ public static class SpreadLayoutSvgBuilder
             // Only a rotation of exactly 90 draws the card landscape; every other value is drawn
             // upright.
             var landscape = c.Rotation == 90;
-            var boxW = landscape ? largeScale : smallScale;
-            var boxH = landscape ? smallScale : largeScale;
+            var boxW = landscape ? cardLongSide : cardShortSide;
+            var boxH = landscape ? cardShortSide : cardLongSide;
             var left = px - boxW / 2;
             var top = py - boxH / 2;
             // Reversed cards get the soft lavender fill instead of white.
-            var ivory = c.IsReversed ? Soft : "#FFFFFF";
-            sb.Append($"<rect x='{F(left)}' y='{F(top)}' width='{F(boxW)}' height='{F(boxH)}' rx='6' ry='6' fill='{ivory}' stroke='{Navy}' stroke-width='1.4'/>");
+            var cardFill = c.IsReversed ? Soft : "#FFFFFF";
+            sb.Append($"<rect x='{F(left)}' y='{F(top)}' width='{F(boxW)}' height='{F(boxH)}' rx='6' ry='6' fill='{cardFill}' stroke='{Navy}' stroke-width='1.4'/>");
             // The numbered badge is centred 12 units inside the card's top-left corner.
             sb.Append($"<circle cx='{F(left + 12)}' cy='{F(top + 12)}' r='9' fill='{Purple}'/>");
             sb.Append($"<text x='{F(left + 12)}' y='{F(top + 16)}' text-anchor='middle' font-size='11' fill='#FFFFFF'>{c.Index}</text>");
