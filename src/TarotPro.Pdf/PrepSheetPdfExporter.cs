@@ -8,10 +8,8 @@
  */
 using FortuneKit.Pdf;
 using QuestPDF.Fluent;
-using QuestPDF.Helpers;
 using QuestPDF.Infrastructure;
 using TarotPro.Application.Operations;
-using Unit = QuestPDF.Infrastructure.Unit;
 
 namespace TarotPro.Pdf;
 
@@ -71,9 +69,9 @@ public sealed class PrepSheetPdfExporter : IPrepSheetPdfExporter
             }
             // Sorting by ScheduledAt puts the pages in the day's order, whatever order the request
             // lists them in.
-            foreach (var app in request.Appointments.OrderBy(a => a.ScheduledAt))
+            foreach (var appointment in request.Appointments.OrderBy(a => a.ScheduledAt))
             {
-                AddAppointmentPage(container, ctx, request.TargetDate, app);
+                AddAppointmentPage(container, ctx, request.TargetDate, appointment);
             }
         });
 
@@ -112,7 +110,7 @@ public sealed class PrepSheetPdfExporter : IPrepSheetPdfExporter
         });
     }
 
-    private static void AddAppointmentPage(IDocumentContainer container, PdfReportContext ctx, DateOnly targetDate, PrepSheetAppointmentInput a)
+    private static void AddAppointmentPage(IDocumentContainer container, PdfReportContext ctx, DateOnly targetDate, PrepSheetAppointmentInput appointment)
     {
         var p = ctx.Palette;
         container.Page(page =>
@@ -123,7 +121,7 @@ public sealed class PrepSheetPdfExporter : IPrepSheetPdfExporter
                 // ScheduledAt is converted to local time, so the heading shows the machine's local
                 // clock time.
                 PdfReportComponents.AddHeading(column, ctx, "鑑定準備シート",
-                    $"{targetDate:yyyy年M月d日（ddd）}　{a.ScheduledAt.LocalDateTime:HH:mm}〜");
+                    $"{targetDate:yyyy年M月d日（ddd）}　{appointment.ScheduledAt.LocalDateTime:HH:mm}〜");
 
                 // The 90-point label column is fixed and the value column takes the rest of the
                 // width. The birth-card table uses the same layout.
@@ -134,21 +132,21 @@ public sealed class PrepSheetPdfExporter : IPrepSheetPdfExporter
                         c.ConstantColumn(90);
                         c.RelativeColumn();
                     });
-                    AddCompactRow(table, ctx, "お名前", $"{a.CustomerName} 様");
-                    AddCompactRow(table, ctx, "時刻", $"{a.ScheduledAt.LocalDateTime:HH:mm}");
+                    AddCompactRow(table, ctx, "お名前", $"{appointment.CustomerName} 様");
+                    AddCompactRow(table, ctx, "時刻", $"{appointment.ScheduledAt.LocalDateTime:HH:mm}");
                     // A blank or whitespace-only menu or memo is shown as a dash, so the row is
                     // never empty.
-                    AddCompactRow(table, ctx, "メニュー", string.IsNullOrWhiteSpace(a.Theme) ? "—" : a.Theme);
-                    AddCompactRow(table, ctx, "予約メモ", string.IsNullOrWhiteSpace(a.Memo) ? "—" : a.Memo);
+                    AddCompactRow(table, ctx, "メニュー", string.IsNullOrWhiteSpace(appointment.Theme) ? "—" : appointment.Theme);
+                    AddCompactRow(table, ctx, "予約メモ", string.IsNullOrWhiteSpace(appointment.Memo) ? "—" : appointment.Memo);
                 });
 
                 // When all three of these are null, the client is treated as unmatched and only
                 // the booking rows plus a reason are shown. LastReadingCardsSummary is not part of
                 // this check.
-                if (a.LastReadingSummary is null && a.LastCockpitNoteSummary is null && a.BirthCards is null)
+                if (appointment.LastReadingSummary is null && appointment.LastCockpitNoteSummary is null && appointment.BirthCards is null)
                 {
                     column.Item().PaddingTop(12).Background(p.Washi).Border(1).BorderColor(p.Line).Padding(10)
-                        .Text(a.UnmatchedReason ?? "この方は顧客登録が未確認（顧客DBに氏名が一致する登録がありません）のため、予約情報のみを表示しています。")
+                        .Text(appointment.UnmatchedReason ?? "この方は顧客登録が未確認（顧客DBに氏名が一致する登録がありません）のため、予約情報のみを表示しています。")
                         .FontSize(9.8f)
                         .LineHeight(1.5f)
                         .FontColor(p.SubInk);
@@ -160,29 +158,29 @@ public sealed class PrepSheetPdfExporter : IPrepSheetPdfExporter
                     column.Item().PaddingTop(10).Element(e => SectionTitle(e, ctx, "前回鑑定の要点"));
                     column.Item().PaddingTop(4).Background(p.Washi).Border(1).BorderColor(p.Line).Padding(8).Column(inner =>
                     {
-                        inner.Item().Text(a.LastReadingSummary is null
+                        inner.Item().Text(appointment.LastReadingSummary is null
                             ? "前回の鑑定履歴は見つかりませんでした（初回の可能性があります）。"
-                            : "前回鑑定：" + a.LastReadingSummary).FontSize(9.4f).FontColor(p.Ink);
-                        inner.Item().PaddingTop(3).Text(a.LastReadingCardsSummary is null
+                            : "前回鑑定：" + appointment.LastReadingSummary).FontSize(9.4f).FontColor(p.Ink);
+                        inner.Item().PaddingTop(3).Text(appointment.LastReadingCardsSummary is null
                             ? "引いたカードの記録は見つかりませんでした。"
-                            : "引いたカード：" + a.LastReadingCardsSummary).FontSize(9).FontColor(p.SubInk).LineHeight(1.4f);
+                            : "引いたカード：" + appointment.LastReadingCardsSummary).FontSize(9).FontColor(p.SubInk).LineHeight(1.4f);
                         // Unlike the two lines above, this line is left out entirely when null
                         // rather than showing placeholder text.
-                        if (a.LastCockpitNoteSummary is not null)
+                        if (appointment.LastCockpitNoteSummary is not null)
                         {
-                            inner.Item().PaddingTop(3).Text("直近の鑑定メモ：" + a.LastCockpitNoteSummary)
+                            inner.Item().PaddingTop(3).Text("直近の鑑定メモ：" + appointment.LastCockpitNoteSummary)
                                 .FontSize(9).FontColor(p.SubInk).LineHeight(1.4f);
                         }
                     });
 
                     column.Item().PaddingTop(10).Element(e => SectionTitle(e, ctx, "タロット数秘（バースカード）"));
-                    if (a.BirthCards is null)
+                    if (appointment.BirthCards is null)
                     {
                         column.Item().PaddingTop(4).Text("生年月日が未登録のため、バースカードは算出していません。").FontSize(9.4f).FontColor(p.SubInk);
                     }
                     else
                     {
-                        var bc = a.BirthCards!;
+                        var birthCards = appointment.BirthCards;
                         column.Item().PaddingTop(4).Table(table =>
                         {
                             table.ColumnsDefinition(c =>
@@ -190,11 +188,11 @@ public sealed class PrepSheetPdfExporter : IPrepSheetPdfExporter
                                 c.ConstantColumn(90);
                                 c.RelativeColumn();
                             });
-                            AddCompactRow(table, ctx, "ソウルカード", $"{bc.SoulCardName}（数 {bc.SoulNumber}）");
-                            AddCompactRow(table, ctx, "パーソナリティ", $"{bc.PersonalityCardName}（数 {bc.PersonalityNumber}）");
-                            // The row label includes bc.Year, so it names the year the card
+                            AddCompactRow(table, ctx, "ソウルカード", $"{birthCards.SoulCardName}（数 {birthCards.SoulNumber}）");
+                            AddCompactRow(table, ctx, "パーソナリティ", $"{birthCards.PersonalityCardName}（数 {birthCards.PersonalityNumber}）");
+                            // The row label includes birthCards.Year, so it names the year the card
                             // belongs to.
-                            AddCompactRow(table, ctx, $"{bc.Year}年のカード", $"{bc.YearCardName}（数 {bc.YearNumber}）");
+                            AddCompactRow(table, ctx, $"{birthCards.Year}年のカード", $"{birthCards.YearCardName}（数 {birthCards.YearNumber}）");
                         });
                     }
                 }

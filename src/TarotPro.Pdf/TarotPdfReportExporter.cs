@@ -12,6 +12,7 @@ using FortuneKit.Application.Operations;
 using FortuneKit.Pdf;
 using QuestPDF.Fluent;
 using QuestPDF.Infrastructure;
+using TarotPro.Application.Operations;
 
 namespace TarotPro.Pdf;
 
@@ -54,10 +55,10 @@ public sealed class TarotPdfReportExporter : IReadingReportExporter, IReadingRep
     private readonly Dictionary<string, byte[]?> _imageCache = new(StringComparer.OrdinalIgnoreCase);
 
     /// <summary>詳細設定の章設定（null ならレポート種別の既定順）。</summary>
-    private readonly TarotPro.Application.Operations.IReportLayoutStore? _layoutStore;
+    private readonly IReportLayoutStore? _layoutStore;
 
     /// <summary>章レイアウトの保存先を受け取る。null の場合は既定順で出力する。</summary>
-    public TarotPdfReportExporter(TarotPro.Application.Operations.IReportLayoutStore? layoutStore = null)
+    public TarotPdfReportExporter(IReportLayoutStore? layoutStore = null)
     {
         // A null store is allowed; LoadLayoutSettings then yields null and both layout-driven
         // editions fall back to their default chapter order with no reader's message chapter.
@@ -87,10 +88,10 @@ public sealed class TarotPdfReportExporter : IReadingReportExporter, IReadingRep
         // This is the only cancellation point in the export path.
         cancellationToken.ThrowIfCancellationRequested();
 
-        // Item1 is the full edition title used in the result message; Item2 is the short label
+        // Title is the full edition title used in the result message; FileLabel is the short label
         // used in the file name. Any kind not listed, Standard included, falls to the default arm,
         // which matches the default arm in BuildDocument.
-        var kind = request.Kind switch
+        (string Title, string FileLabel) kind = request.Kind switch
         {
             ReportExportKind.Summary => ("要約版鑑定書", "要約版"),
             ReportExportKind.Detail => ("詳細版鑑定書", "詳細版"),
@@ -107,7 +108,7 @@ public sealed class TarotPdfReportExporter : IReadingReportExporter, IReadingRep
         // passed through MakeSafeFileName. For example, a detail export for 山田 gives
         // "山田_タロット鑑定_詳細版_yyyyMMdd_HHmmss.pdf" with the time filled in. Two exports of the same
         // customer and kind within one second get the same name.
-        var fileName = PdfReportComponents.MakeSafeFileName($"{request.CustomerName}_タロット鑑定_{kind.Item2}_{DateTime.Now:yyyyMMdd_HHmmss}.pdf");
+        var fileName = PdfReportComponents.MakeSafeFileName($"{request.CustomerName}_タロット鑑定_{kind.FileLabel}_{DateTime.Now:yyyyMMdd_HHmmss}.pdf");
         var outputPath = Path.Combine(request.OutputDirectory, fileName);
 
         var fontsDir = Path.Combine(AppContext.BaseDirectory, "resources", "fonts");
@@ -118,7 +119,7 @@ public sealed class TarotPdfReportExporter : IReadingReportExporter, IReadingRep
         // When the request has no profile, the default branding profile is used. The two trailing
         // strings are the trial-sample texts given to the context alongside IsTrial.
         var ctx = new PdfReportContext(
-            request.Profile ?? TarotPro.Application.Operations.TarotBranding.DefaultProfile,
+            request.Profile ?? TarotBranding.DefaultProfile,
             request.IsTrial,
             FontName,
             ReportDesignThemes.Resolve(request.DesignThemeId),
@@ -137,14 +138,14 @@ public sealed class TarotPdfReportExporter : IReadingReportExporter, IReadingRep
         // The byte size is read back from the written file so the result reports what is actually
         // on disk.
         var length = new FileInfo(outputPath).Length;
-        return Task.FromResult(new ReportExportResultDto(outputPath, length, DateTimeOffset.Now, $"{kind.Item1}（PDF）を作成しました。"));
+        return Task.FromResult(new ReportExportResultDto(outputPath, length, DateTimeOffset.Now, $"{kind.Title}（PDF）を作成しました。"));
     }
 
     /// <summary>
     /// Only the standard and complete editions receive the layout settings. Summary, detail and
     /// compatibility ignore chapter order, disabled chapters and the reader's message chapter.
     /// </summary>
-    private Document BuildDocument(ReportExportRequest request, PdfReportContext ctx, TarotPro.Application.Operations.ReportLayoutSettings? layoutSettings)
+    private Document BuildDocument(ReportExportRequest request, PdfReportContext ctx, ReportLayoutSettings? layoutSettings)
     {
         return request.Kind switch
         {
@@ -157,7 +158,7 @@ public sealed class TarotPdfReportExporter : IReadingReportExporter, IReadingRep
     }
 
     /// <summary>詳細設定の章レイアウト（出力の直前に読み込む）。null は既定順で出力する。</summary>
-    private TarotPro.Application.Operations.ReportLayoutSettings? LoadLayoutSettings()
+    private ReportLayoutSettings? LoadLayoutSettings()
         => _layoutStore?.Load();
 
     /// <summary>
@@ -174,12 +175,11 @@ public sealed class TarotPdfReportExporter : IReadingReportExporter, IReadingRep
         // This is the only cancellation point in the preview path.
         cancellationToken.ThrowIfCancellationRequested();
 
-        var _ = request.Kind;
         var fontsDir = Path.Combine(AppContext.BaseDirectory, "resources", "fonts");
         PdfFonts.EnsureRegistered(FontName, fontsDir, BundledFontFiles);
 
         var ctx = new PdfReportContext(
-            request.Profile ?? TarotPro.Application.Operations.TarotBranding.DefaultProfile,
+            request.Profile ?? TarotBranding.DefaultProfile,
             request.IsTrial,
             FontName,
             ReportDesignThemes.Resolve(request.DesignThemeId),
@@ -188,7 +188,7 @@ public sealed class TarotPdfReportExporter : IReadingReportExporter, IReadingRep
 
         // Pages are rasterised at 150 DPI as high-quality PNG. Raising RasterDpi increases the
         // pixel count, and the memory held in the returned list, roughly with its square.
-        var settings = new ImageGenerationSettings
+        var imageSettings = new ImageGenerationSettings
         {
             RasterDpi = 150,
             ImageFormat = ImageFormat.Png,
@@ -197,11 +197,11 @@ public sealed class TarotPdfReportExporter : IReadingReportExporter, IReadingRep
 
         // The layout is loaded the same way as for export, so the preview shows the chapter order
         // and reader's message the PDF would have.
-        var settings2 = LoadLayoutSettings();
-        var document = BuildDocument(request, ctx, settings2);
+        var layoutSettings = LoadLayoutSettings();
+        var document = BuildDocument(request, ctx, layoutSettings);
         // ToList renders every page into memory before returning, so a long complete edition holds
         // all its page images at once.
-        var pages = document.GenerateImages(settings).ToList();
+        var pages = document.GenerateImages(imageSettings).ToList();
         return Task.FromResult<IReadOnlyList<byte[]>>(pages);
     }
 
@@ -214,7 +214,7 @@ public sealed class TarotPdfReportExporter : IReadingReportExporter, IReadingRep
     /// </summary>
     private static List<ChapterDescriptor> ApplyChapterLayout(
         List<ChapterDescriptor> defaults,
-        IReadOnlyList<TarotPro.Application.Operations.ReportChapterSetting>? settings)
+        IReadOnlyList<ReportChapterSetting>? settings)
     {
         // A null or empty setting list returns the defaults list itself, in default order.
         if (settings == null || settings.Count == 0)
@@ -267,7 +267,7 @@ public sealed class TarotPdfReportExporter : IReadingReportExporter, IReadingRep
     private static void AppendCustomChapterIfPresent(
         IDocumentContainer container,
         PdfReportContext ctx,
-        TarotPro.Application.Operations.ReportLayoutSettings? layoutSettings)
+        ReportLayoutSettings? layoutSettings)
     {
         // With no settings at all, the reader's message chapter is never added.
         if (layoutSettings == null)
@@ -380,7 +380,7 @@ public sealed class TarotPdfReportExporter : IReadingReportExporter, IReadingRep
     /// 標準鑑定書。表紙の後に章を詳細設定の章レイアウト順で並べ、
     /// 鑑定士からのメッセージと総合メッセージで締める。
     /// </summary>
-    private Document BuildStandard(ReportExportRequest request, PdfReportContext ctx, TarotPro.Application.Operations.ReportLayoutSettings? layoutSettings)
+    private Document BuildStandard(ReportExportRequest request, PdfReportContext ctx, ReportLayoutSettings? layoutSettings)
     {
         // Descriptors are built before Document.Create, so the layout is applied once and the
         // compose callback only iterates the result.
@@ -458,7 +458,7 @@ public sealed class TarotPdfReportExporter : IReadingReportExporter, IReadingRep
     }
 
     /// <summary>完全版（導入章＋カード完全解説・占術技法の深掘り・スプレッド読みの手引き・バースカードの各章）。</summary>
-    private Document BuildComplete(ReportExportRequest request, PdfReportContext ctx, TarotPro.Application.Operations.ReportLayoutSettings? layoutSettings)
+    private Document BuildComplete(ReportExportRequest request, PdfReportContext ctx, ReportLayoutSettings? layoutSettings)
     {
         var chapters = BuildCompleteChapterDescriptors(request, ctx);
         // Uses the separate complete-edition list from the same settings object, so the standard
@@ -613,13 +613,13 @@ public sealed class TarotPdfReportExporter : IReadingReportExporter, IReadingRep
 
                 // The diagram and its numbering note appear only when the first SVG exists and is
                 // not blank. Without it the page starts straight with the gallery.
-                if (request.ChartSvgs is { Count: > 0 } one && !string.IsNullOrWhiteSpace(one[0]))
+                if (request.ChartSvgs is { Count: > 0 } svgs && !string.IsNullOrWhiteSpace(svgs[0]))
                 {
                     column.Item().PaddingTop(10)
                         .Background(palette.Washi).Border(1).BorderColor(palette.Line).Padding(10)
                         .AlignCenter()
                         .Width(420)
-                        .Svg(one[0]);
+                        .Svg(svgs[0]);
 
                     column.Item().PaddingTop(6).AlignCenter().Text("※ 配置図の番号は、各ポジションの引き順に対応します。").FontSize(9).FontColor(palette.Navy);
                 }
@@ -854,7 +854,7 @@ public sealed class TarotPdfReportExporter : IReadingReportExporter, IReadingRep
                     foreach (var entry in entries)
                     {
                         // The SubInk colour is used only for the astrology/timing cell.
-                        var cellStyle = palette.SubInk;
+                        var astrologyColor = palette.SubInk;
                         table.Cell().BorderBottom(0.6f).BorderColor(palette.Line).Padding(4).Text(entry.Index.ToString()).FontSize(9f);
                         table.Cell().BorderBottom(0.6f).BorderColor(palette.Line).Padding(4).Text(entry.PositionName).FontSize(9f);
                         // The card name and orientation share one cell, coloured by orientation.
@@ -863,7 +863,7 @@ public sealed class TarotPdfReportExporter : IReadingReportExporter, IReadingRep
                         table.Cell().BorderBottom(0.6f).BorderColor(palette.Line).Padding(4).Text(entry.Keywords).FontSize(8.6f);
                         // Astrology and timing are joined with a full-width slash even when either
                         // is empty. For example, two empty parts print just "／".
-                        table.Cell().BorderBottom(0.6f).BorderColor(palette.Line).Padding(4).Text(entry.Astrology + "／" + entry.Timing).FontSize(8.2f).FontColor(cellStyle);
+                        table.Cell().BorderBottom(0.6f).BorderColor(palette.Line).Padding(4).Text(entry.Astrology + "／" + entry.Timing).FontSize(8.2f).FontColor(astrologyColor);
 
                         // 意味は全列をまたぐセルに載せる
                         table.Cell().ColumnSpan(5).Background(palette.Washi).BorderBottom(1).BorderColor(palette.Line).Padding(6)
@@ -1156,8 +1156,8 @@ public sealed class TarotPdfReportExporter : IReadingReportExporter, IReadingRep
 
         var trimmed = value.Trim();
         // Any "逆" anywhere in the trimmed value, including inside the name, marks the card
-        // reversed. "逆位置" always contains it, so that case is decided by the second check alone.
-        var isReversed = trimmed.Contains("逆位置", StringComparison.Ordinal) || trimmed.Contains("逆", StringComparison.Ordinal);
+        // reversed.
+        var isReversed = trimmed.Contains("逆", StringComparison.Ordinal);
 
         // A full-width parenthesis is looked for first and the ASCII one second. The name is the
         // text before it, so "塔（逆位置）" gives ("塔", true). A parenthesis at position 0 leaves the

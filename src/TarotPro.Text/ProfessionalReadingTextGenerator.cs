@@ -78,7 +78,7 @@ public sealed class ProfessionalReadingTextGenerator : IProfessionalReadingTextG
     }
 
     // ----------------------------------------------------------------------
-    // Part1：鑑定の概要（比率・全体のテーマ）
+    // 鑑定の概要（比率・全体のテーマ）
     // ----------------------------------------------------------------------
     private static void AppendOverview(
         StringBuilder sb, TarotReading reading, string themeKey, string themeLabel, string name)
@@ -92,12 +92,12 @@ public sealed class ProfessionalReadingTextGenerator : IProfessionalReadingTextG
         sb.AppendLine($"{name}様の鑑定を、「{spread.DisplayName}」（{spread.PositionCount}枚引き）で進めます。"
                     + ReadingMaster.ThemeFraming(themeKey));
 
-        var invokedQuestion = reading.Subject?.Question;
-        if (!string.IsNullOrWhiteSpace(invokedQuestion))
+        var question = reading.Subject?.Question;
+        if (!string.IsNullOrWhiteSpace(question))
         {
             // The question is trimmed before it is quoted; the IsNullOrWhiteSpace check above
             // guarantees it is non-empty.
-            sb.AppendLine($"ご相談のテーマは「{invokedQuestion!.Trim()}」です。このお気持ちを軸に、引かれたカードを読み解いていきます。");
+            sb.AppendLine($"ご相談のテーマは「{question.Trim()}」です。このお気持ちを軸に、引かれたカードを読み解いていきます。");
         }
 
         sb.AppendLine($"スプレッドの趣旨：{spread.Description}");
@@ -135,7 +135,7 @@ public sealed class ProfessionalReadingTextGenerator : IProfessionalReadingTextG
     }
 
     // ----------------------------------------------------------------------
-    // Part2：ポジション別の見立て（位置の意味 × カードの意味）
+    // ポジション別の見立て（位置の意味 × カードの意味）
     // ----------------------------------------------------------------------
     /// <summary>
     /// 応用プレミアムライブラリの採用キー対応表。鑑定テーマ → 大アルカナ本文の採用テーマ。
@@ -278,7 +278,7 @@ public sealed class ProfessionalReadingTextGenerator : IProfessionalReadingTextG
     }
 
     // ----------------------------------------------------------------------
-    // Part3：カード同士の流れ（スート構成・アルカナ比率）
+    // カード同士の流れ（スート構成・アルカナ比率）
     // ----------------------------------------------------------------------
     private static void AppendFlow(StringBuilder sb, TarotReading reading, string themeKey)
     {
@@ -374,7 +374,7 @@ public sealed class ProfessionalReadingTextGenerator : IProfessionalReadingTextG
     }
 
     // ----------------------------------------------------------------------
-    // Part4：カード同士の組み合わせ（同じ数・同じ元素の重なり）
+    // カード同士の組み合わせ（同じ数・同じ元素の重なり）
     // ----------------------------------------------------------------------
     private static void AppendCombinations(StringBuilder sb, TarotReading reading)
     {
@@ -558,7 +558,7 @@ public sealed class ProfessionalReadingTextGenerator : IProfessionalReadingTextG
             // high. The total > 0 guard keeps the division away from zero.
             var bucket = major == 0
                 ? "low"
-                : ((double)major / (double)total) switch { >= 0.5 => "high", _ => "mid", };
+                : ((double)major / total) switch { >= 0.5 => "high", _ => "mid", };
             var entry = CombinationLibrary.FindMajorRatio(bucket);
             if (entry is not null)
             {
@@ -602,7 +602,7 @@ public sealed class ProfessionalReadingTextGenerator : IProfessionalReadingTextG
     };
 
     // ----------------------------------------------------------------------
-    // Part5：元素的品位（エレメンタル・ディグニティ）と対応（占星）
+    // 元素的品位（エレメンタル・ディグニティ）と対応（占星）
     // ----------------------------------------------------------------------
     private static void AppendDignityAndAstrology(
         StringBuilder sb, TarotReading reading)
@@ -668,7 +668,7 @@ public sealed class ProfessionalReadingTextGenerator : IProfessionalReadingTextG
     }
 
     // ----------------------------------------------------------------------
-    // Part7：クインテッセンス（全体の鍵）
+    // クインテッセンス（全体の鍵）
     // ----------------------------------------------------------------------
     private static void AppendQuintessence(StringBuilder sb, TarotReading reading)
     {
@@ -684,7 +684,7 @@ public sealed class ProfessionalReadingTextGenerator : IProfessionalReadingTextG
     }
 
     // ----------------------------------------------------------------------
-    // Part6：時期の目安（結果・未来のカードのスート対応）
+    // 時期の目安（結果・未来のカードのスート対応）
     // ----------------------------------------------------------------------
     private static void AppendTiming(StringBuilder sb, TarotReading reading)
     {
@@ -770,7 +770,7 @@ public sealed class ProfessionalReadingTextGenerator : IProfessionalReadingTextG
     }
 
     // ----------------------------------------------------------------------
-    // Part8：総合メッセージ（結果・現在）
+    // 総合メッセージ（結果・現在）
     // ----------------------------------------------------------------------
     private static void AppendOverallMessage(
         StringBuilder sb, TarotReading reading, string themeKey, string themeLabel, string name)
@@ -808,7 +808,7 @@ public sealed class ProfessionalReadingTextGenerator : IProfessionalReadingTextG
     }
 
     // ----------------------------------------------------------------------
-    // Part9：アドバイス（助言・結果）
+    // アドバイス（助言・結果）
     // ----------------------------------------------------------------------
     private static void AppendAdvice(
         StringBuilder sb, TarotReading reading, string themeKey)
@@ -858,17 +858,14 @@ public sealed class ProfessionalReadingTextGenerator : IProfessionalReadingTextG
     };
 
     // ----------------------------------------------------------------------
-    // Part10：鑑定にあたって
+    // 鑑定にあたって
     // ----------------------------------------------------------------------
     private static void AppendClosing(StringBuilder sb)
     {
         // Unlike the other sections, this one adds no blank line, and Generate trims the final
         // line break.
         sb.AppendLine("【鑑定にあたって】");
-        sb.AppendLine("本鑑定はタロットに基づく傾向の整理であり、将来の結果や成果を保証するものではありません。"
-                    + "カードが指し示すのは決まった運命ではなく、今この時の流れと、より良い選択のための手がかりです。"
-                    + "医療・法律・税務・投資・雇用などの専門的な判断の代わりにはなりません。重要な決定は、必ず各分野の専門家にご相談ください。"
-                    + "最後の選択は、いつもあなた自身の手の中にあります。");
+        sb.AppendLine(ReadingMaster.Disclaimer);
     }
 
     // ----------------------------------------------------------------------

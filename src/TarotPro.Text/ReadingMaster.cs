@@ -8,7 +8,6 @@
  */
 namespace TarotPro.Text;
 
-using System.Linq;
 using TarotPro.Core.Domain;
 
 public static class ReadingMaster

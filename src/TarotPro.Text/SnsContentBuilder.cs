@@ -19,7 +19,7 @@ public static class SnsContentBuilder
     /// </summary>
     private const int MeaningExcerptMaxLength = 80;
 
-    /// <summary>引いた1枚からSNSの「今日のカード」データを作る。データが足りない場合はnullではなく例外via ThrowIfNull。</summary>
+    /// <summary>引いた1枚からSNSの「今日のカード」データを作る。drawn が null の場合は ArgumentNullException を投げる。</summary>
     public static SnsTodayCard BuildTodayCard(DateOnly date, DrawnCard drawn)
     {
         ArgumentNullException.ThrowIfNull(drawn);

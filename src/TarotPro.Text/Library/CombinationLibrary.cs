@@ -5,8 +5,6 @@
  * list, and returns the first entry whose key matches exactly, or null if none does. No state
  * changes after construction, so the finders can be called in any order.
  */
-using System.Collections.Generic;
-using System.Linq;
 
 namespace TarotPro.Text.Library;
 

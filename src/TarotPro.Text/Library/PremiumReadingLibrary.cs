@@ -3,7 +3,6 @@
  * and reused afterwards. Entries keep each collection's order, with position readings fifth, and
  * duplicate keys are kept.
  */
-using System.Collections.Generic;
 using TarotPro.Core;
 
 namespace TarotPro.Text.Library;
