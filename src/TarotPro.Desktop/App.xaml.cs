@@ -268,7 +268,7 @@ public partial class App : System.Windows.Application
 
     private static void ConfigureServices(IServiceCollection services)
     {
-        services.AddSingleton<IEnvironmentProbe>(_ => new SystemEnvironmentProbe("TarotPro"));
+        services.AddSingleton<IEnvironmentProbe>(_ => new SystemEnvironmentProbe(TarotAppPlatform.AppDataFolderName));
         services.AddSingleton<IDiagnosticsService, DiagnosticsService>();
         services.AddSingleton<ILicenseService, LicenseService>();
         services.AddSingleton<ILicenseManager>(sp => new LicenseManager(
@@ -303,23 +303,13 @@ public partial class App : System.Windows.Application
 
         services.AddSingleton<LlamaServerHost>(_ => new LlamaServerHost(TarotAppPlatform.LocalAi));
         // アプリ側の磨き用指示文（占いの用語・カード名・誇張しない方針）を渡す。
-        var polisherInstructions =
-            "あなたはタロット占いの鑑定文を整える日本語の編集者です。渡された鑑定文を、意味・事実・占いの判断を一切変えずに、"
-            + "より自然で読みやすい敬体の日本語へ整えてください。"
-            + "カード名（愚者・魔術師・ワンドのエース等）、正位置・逆位置、スプレッド名、各ポジション名などの占い用語は意味を解釈し直さず、そのままの表記で残すこと。"
-            + "引いたカードと向きを勝手に変えないこと。新しい主張・断定・運勢の予言・誇張は決して追加しないこと。"
-            + "同じ内容を繰り返さないこと。セクション見出し【...】と文章の構成はそのまま保つこと。"
-            + "出力は整えた鑑定文の本文のみとし、説明や前置き・箇条書き化は行わないこと。";
         services.AddSingleton<ILocalTextPolisher>(sp => new LlamaServerTextPolisher(
-            sp.GetRequiredService<LlamaServerHost>(), polisherInstructions,
-            new OfflineTextPolisher("本鑑定はタロット上の傾向整理としてお読みください。")));
+            sp.GetRequiredService<LlamaServerHost>(), TarotAppPlatform.PolisherSystemPrompt,
+            new OfflineTextPolisher(TarotAppPlatform.OfflinePolisherTrailer)));
 
         // AI チャット（補足の質問応答）。AI が使えない PC 向けの案内文はアプリ側に置く。
-        var chatUnavailableMessage =
-            "このPCでは軽量AIが利用できないため、AIによる回答はできません。"
-            + "操作方法は「お読みください」ガイド、占いの用語は「スプレッド設定」→「用語辞典」をご覧ください。";
-        services.AddSingleton<FortuneKit.Application.Operations.ILocalAiChat>(sp => new LocalAiChatService(
-            sp.GetRequiredService<LlamaServerHost>(), chatUnavailableMessage));
+        services.AddSingleton<ILocalAiChat>(sp => new LocalAiChatService(
+            sp.GetRequiredService<LlamaServerHost>(), TarotAppPlatform.ChatUnavailableGuidance));
         services.AddTransient<AskAiAssistantUseCase>();
 
         // SNS 投稿用の報告投稿文生成。AI が使えない場合はオフライン生成にフォールバック。
@@ -504,7 +494,7 @@ public partial class App : System.Windows.Application
 
         var kindName = kind == ReportExportKind.Complete ? "complete" : kind.ToString().ToLowerInvariant();
         var json = Path.Combine(dir, $"sample-{kindName}-pdf-result.json");
-        File.WriteAllText(json, System.Text.Json.JsonSerializer.Serialize(result, new System.Text.Json.JsonSerializerOptions { WriteIndented = true }), System.Text.Encoding.UTF8);
+        File.WriteAllText(json, JsonSerializer.Serialize(result, new JsonSerializerOptions { WriteIndented = true }), System.Text.Encoding.UTF8);
     }
 
     /// <summary>SNS 紹介カード画像 PNG の書き出しモード。テンプレート（報告/今週の流れ/カードのことば）
@@ -516,8 +506,8 @@ public partial class App : System.Windows.Application
     {
         var dir = Path.GetFullPath(outputDirectory);
         Directory.CreateDirectory(dir);
-        var date = DateOnly.TryParse(dateText, System.Globalization.CultureInfo.InvariantCulture,
-            System.Globalization.DateTimeStyles.None, out var d) ? d : DateOnly.FromDateTime(DateTime.Now);
+        var date = DateOnly.TryParse(dateText, CultureInfo.InvariantCulture,
+            DateTimeStyles.None, out var d) ? d : DateOnly.FromDateTime(DateTime.Now);
         var templateRaw = (templateText ?? "1").Trim().ToLowerInvariant();
         var template = templateRaw switch
         {
@@ -719,22 +709,22 @@ public partial class App : System.Windows.Application
     {
         var dir = Path.GetFullPath(outputDirectory);
         Directory.CreateDirectory(dir);
-        var from = DateOnly.TryParse(fromText, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out var parsed)
+        var from = DateOnly.TryParse(fromText, CultureInfo.InvariantCulture, DateTimeStyles.None, out var parsed)
             ? parsed : DateOnly.FromDateTime(DateTime.Now);
-        int days = int.TryParse(daysText, out var num) ? Math.Max(num, 1) : 30;
+        int days = int.TryParse(daysText, out var parsedDays) ? Math.Max(parsedDays, 1) : 30;
         provider.GetRequiredService<InitializePracticeStoreUseCase>().ExecuteAsync().GetAwaiter().GetResult();
         var appointments = provider.GetRequiredService<ListAppointmentsUseCase>().ExecuteAsync(5000).GetAwaiter().GetResult();
         var exporter = provider.GetRequiredService<IIcsExporter>();
         var result = exporter.Export(new IcsExportRequest(appointments, from, days, dir));
         var json = Path.Combine(dir, "ics-export-result.json");
-        File.WriteAllText(json, System.Text.Json.JsonSerializer.Serialize(new
+        File.WriteAllText(json, JsonSerializer.Serialize(new
         {
             FromDate = from.ToString("yyyy-MM-dd"),
             Days = days,
             EventCount = result.EventCount,
             OutputPath = result.OutputPath,
             Message = result.Message
-        }, new System.Text.Json.JsonSerializerOptions { WriteIndented = true }), System.Text.Encoding.UTF8);
+        }, new JsonSerializerOptions { WriteIndented = true }), System.Text.Encoding.UTF8);
         if (!string.IsNullOrEmpty(result.OutputPath))
         {
             return true;
@@ -749,7 +739,7 @@ public partial class App : System.Windows.Application
     {
         var dir = Path.GetFullPath(outputDirectory);
         Directory.CreateDirectory(dir);
-        var targetDate = DateOnly.TryParse(dateText, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out var parsed)
+        var targetDate = DateOnly.TryParse(dateText, CultureInfo.InvariantCulture, DateTimeStyles.None, out var parsed)
             ? parsed : DateOnly.FromDateTime(DateTime.Now);
         provider.GetRequiredService<InitializePracticeStoreUseCase>().ExecuteAsync().GetAwaiter().GetResult();
         provider.GetRequiredService<InitializeCustomerStoreUseCase>().ExecuteAsync().GetAwaiter().GetResult();
@@ -758,7 +748,7 @@ public partial class App : System.Windows.Application
             .ToList();
 
         var customers = provider.GetRequiredService<SearchCustomersUseCase>()
-            .ExecuteAsync(new FortuneKit.Application.Customers.CustomerSearchQuery("", 500, 0), default).GetAwaiter().GetResult();
+            .ExecuteAsync(new CustomerSearchQuery("", 500, 0), default).GetAwaiter().GetResult();
         var listReadingSessions = provider.GetRequiredService<ListReadingSessionsUseCase>();
         var readingArchive = provider.GetRequiredService<IReadingArchiveStore>();
         var noteStore = provider.GetRequiredService<ICockpitNoteStore>();
@@ -788,14 +778,14 @@ public partial class App : System.Windows.Application
         var profile = provider.GetRequiredService<IPractitionerProfileStore>().Load();
         var result = exporter.Export(new PrepSheetPdfRequest(targetDate, inputs, dir, profile, false, themeId));
         var json = Path.Combine(dir, "prepsheet-result.json");
-        File.WriteAllText(json, System.Text.Json.JsonSerializer.Serialize(new
+        File.WriteAllText(json, JsonSerializer.Serialize(new
         {
             TargetDate = targetDate.ToString("yyyy-MM-dd"),
             AppointmentCount = appointments.Count,
             OutputPath = result.OutputPath,
             PageCount = result.PageCount,
             Message = result.Message
-        }, new System.Text.Json.JsonSerializerOptions { WriteIndented = true }), System.Text.Encoding.UTF8);
+        }, new JsonSerializerOptions { WriteIndented = true }), System.Text.Encoding.UTF8);
         if (!string.IsNullOrEmpty(result.OutputPath))
         {
             return true;
@@ -822,7 +812,7 @@ public partial class App : System.Windows.Application
         shell.RecomputeReadingWithSeed(20260614L);
 
         var sw = System.Diagnostics.Stopwatch.StartNew();
-        System.Threading.Tasks.Task.Run(async () =>
+        Task.Run(async () =>
         {
             shell.ChatInput = question;
             await shell.SendChatCommand.ExecuteAsync(null);
@@ -838,7 +828,7 @@ public partial class App : System.Windows.Application
             ReadingLoaded = shell.LastReading is not null,
             AiAvailable = provider.GetRequiredService<LlamaServerHost>().IsAvailable(),
         };
-        File.WriteAllText(path, System.Text.Json.JsonSerializer.Serialize(result, new System.Text.Json.JsonSerializerOptions { WriteIndented = true }));
+        File.WriteAllText(path, JsonSerializer.Serialize(result, new JsonSerializerOptions { WriteIndented = true }));
     }
 
     /// <summary>
@@ -862,7 +852,7 @@ public partial class App : System.Windows.Application
         shell.RecomputeReadingWithSeed(20260614L);
 
         var sw = System.Diagnostics.Stopwatch.StartNew();
-        System.Threading.Tasks.Task.Run(async () =>
+        Task.Run(async () =>
         {
             await shell.GenerateSocialPostCommand.ExecuteAsync(null);
         }).GetAwaiter().GetResult();
@@ -881,7 +871,7 @@ public partial class App : System.Windows.Application
             DraftContainsSampleSurname = text.Contains("サンプル", StringComparison.Ordinal),
             DraftContainsSampleQuestionPhrase = text.Contains("山田花子", StringComparison.Ordinal),
         };
-        File.WriteAllText(path, System.Text.Json.JsonSerializer.Serialize(result, new System.Text.Json.JsonSerializerOptions { WriteIndented = true }), System.Text.Encoding.UTF8);
+        File.WriteAllText(path, JsonSerializer.Serialize(result, new JsonSerializerOptions { WriteIndented = true }), System.Text.Encoding.UTF8);
     }
 
     private static void RunSelfTest(IServiceProvider provider, string path)
@@ -958,7 +948,7 @@ public partial class App : System.Windows.Application
             ReadingSectionCount = (preview ?? string.Empty).Split('【').Length - 1,
             ReadingPreviewHead = (preview ?? string.Empty).Length > 48 ? preview![..48] : preview,
         };
-        File.WriteAllText(path, System.Text.Json.JsonSerializer.Serialize(results, new System.Text.Json.JsonSerializerOptions { WriteIndented = true }));
+        File.WriteAllText(path, JsonSerializer.Serialize(results, new JsonSerializerOptions { WriteIndented = true }));
     }
 
     /// <summary>
@@ -1038,7 +1028,7 @@ public partial class App : System.Windows.Application
             HeadlessRenderPath_Unlocks = !headless.IsLocked,
             HeadlessRenderPath_Screen = headless.SelectedScreen.ToString(),
         };
-        File.WriteAllText(path, System.Text.Json.JsonSerializer.Serialize(results, new System.Text.Json.JsonSerializerOptions { WriteIndented = true }));
+        File.WriteAllText(path, JsonSerializer.Serialize(results, new JsonSerializerOptions { WriteIndented = true }));
     }
 
     /// <summary>
@@ -1191,7 +1181,7 @@ public partial class App : System.Windows.Application
             CompatibilityPdf_Worked = compatibilityPdfWorked,
             CompatibilityPdf_Status = compatibilityPdfStatus,
         };
-        File.WriteAllText(path, System.Text.Json.JsonSerializer.Serialize(results, new System.Text.Json.JsonSerializerOptions { WriteIndented = true }));
+        File.WriteAllText(path, JsonSerializer.Serialize(results, new JsonSerializerOptions { WriteIndented = true }));
     }
 
     private sealed record TrialProbeResult(

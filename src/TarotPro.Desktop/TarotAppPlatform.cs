@@ -96,7 +96,7 @@ internal static class TarotAppPlatform
     private static string DeriveLocalDevelopmentKey()
     {
         string material = Environment.UserName + "|" + Environment.MachineName + "|TarotPro";
-        byte[] digest = System.Security.Cryptography.SHA256.HashData(System.Text.Encoding.UTF8.GetBytes(material));
+        byte[] digest = SHA256.HashData(System.Text.Encoding.UTF8.GetBytes(material));
         return Convert.ToHexString(digest);
     }
 
@@ -105,7 +105,7 @@ internal static class TarotAppPlatform
     /// values are passed through as given.
     /// </summary>
     public static LocalAiOptions LocalAi { get; } = new(
-        "TarotPro",
+        AppDataFolderName,
         "TAROT_PRO_DISABLE_LLM",
         "TAROT_PRO_LLM_MODEL",
         "qwen2.5-1.5b-instruct-q4_k_m.gguf",

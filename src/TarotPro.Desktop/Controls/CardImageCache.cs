@@ -3,8 +3,6 @@
  * life of the process, so the post renderer and the binding converter share one decoded copy per
  * file.
  */
-using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;

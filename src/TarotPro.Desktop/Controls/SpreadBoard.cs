@@ -207,7 +207,7 @@ public sealed class SpreadBoard : Canvas
         // same size.
         if (imageSource != null)
         {
-            inner = new System.Windows.Controls.Image
+            inner = new Image
             {
                 Source = imageSource,
                 Stretch = Stretch.Fill,

@@ -93,7 +93,7 @@ public sealed class SpreadEditorBoard : Canvas
             return;
         }
 
-        // 目安になるクロスハッドを薄く描く。
+        // 目安になるクロスヘアを薄く描く。
         AddGuide(w / 2, 0, w / 2, h);
         AddGuide(0, h / 2, w, h / 2);
 

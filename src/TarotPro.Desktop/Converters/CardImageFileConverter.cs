@@ -2,7 +2,6 @@
  * Binding converter that turns a card image file name into the shared cached image and gives null
  * for anything that is not a string; it works one way only, because converting back throws.
  */
-using System;
 using System.Globalization;
 using System.Windows.Data;
 using TarotPro.Desktop.Controls;

@@ -2,7 +2,6 @@
  * Binding converter that collapses an element when the bound value is null, so it takes no layout
  * space, and shows it otherwise; it supports one-way bindings only, because ConvertBack throws.
  */
-using System;
 using System.Globalization;
 using System.Windows;
 using System.Windows.Data;

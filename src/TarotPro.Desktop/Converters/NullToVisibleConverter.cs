@@ -3,7 +3,6 @@
  * only while the bound value is null and collapses it once a value arrives; converting back
  * throws.
  */
-using System;
 using System.Globalization;
 using System.Windows;
 using System.Windows.Data;

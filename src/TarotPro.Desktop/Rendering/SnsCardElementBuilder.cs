@@ -6,7 +6,6 @@
  * the top star row through a Viewbox. The brand footer goes in an auto-sized bottom row. The
  * returned root is not laid out, so the caller must measure and arrange it before rendering.
  */
-using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -129,8 +128,8 @@ public static class SnsCardElementBuilder
 
             // Reversed days draw their orientation label in the muted brush, and upright days draw
             // it in the foreground brush.
-            var kindText = Text(day.OrientationLabel, fontSize: width * 0.030, foreground: day.IsReversed ? muted : foreground, alignment: TextAlignment.Center);
-            Grid.SetRow(kindText, i); Grid.SetColumn(kindText, 2); grid.Children.Add(kindText);
+            var orientationText = Text(day.OrientationLabel, fontSize: width * 0.030, foreground: day.IsReversed ? muted : foreground, alignment: TextAlignment.Center);
+            Grid.SetRow(orientationText, i); Grid.SetColumn(orientationText, 2); grid.Children.Add(orientationText);
 
             // Each row except the last gets a divider that shares the row with its texts and draws
             // only a bottom edge across all three columns, so no extra rows are needed.
@@ -231,17 +230,17 @@ public static class SnsCardElementBuilder
         };
 
     private static string TarotBrandingAccent()
-        => global::TarotPro.Application.Operations.TarotBranding.DefaultProfile.AccentColorHex;
+        => TarotBranding.DefaultProfile.AccentColorHex;
 
     private static SolidColorBrush Brush(byte r, byte g, byte b)
-        => new(System.Windows.Media.Color.FromRgb(r, g, b));
+        => new(Color.FromRgb(r, g, b));
 
     /// <summary>
     /// The colour string is parsed through ColorConverter, so the hex value must be in a form that
     /// WPF colour strings accept.
     /// </summary>
     private static SolidColorBrush Brush(string hex)
-        => new((System.Windows.Media.Color)ColorConverter.ConvertFromString(hex));
+        => new((Color)ColorConverter.ConvertFromString(hex));
 
     /// <summary>
     /// The bordered frame is always returned at the given size, so the layout stays the same when
@@ -270,10 +269,10 @@ public static class SnsCardElementBuilder
         var source = CardImageCache.Get(imageFile);
         if (source != null)
         {
-            container.Child = new System.Windows.Controls.Image
+            container.Child = new Image
             {
                 Source = source,
-                Stretch = System.Windows.Media.Stretch.Fill,
+                Stretch = Stretch.Fill,
             };
         }
         return container;

@@ -5,10 +5,7 @@
  * encoded. The template picks the layout, the size picks a square or story canvas, and the file
  * name comes from template, date, size and theme.
  */
-using System;
-using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;

@@ -20,7 +20,7 @@ public partial class LiveCockpitView : UserControl
         // reused each time the screen returns.
         _timer = new DispatcherTimer
         {
-            Interval = System.TimeSpan.FromSeconds(1)
+            Interval = TimeSpan.FromSeconds(1)
         };
         // DataContext is read on every tick. If it is not a ShellViewModel, the tick does nothing.
         _timer.Tick += (_, _) => (DataContext as ShellViewModel)?.LiveCockpit.Tick();
