@@ -1,7 +1,7 @@
 // Replaces the QuestPDF library: a small stand-in for the QuestPDF members this program calls, drawing with PDFsharp.
 /*
- * The shared types of the stand-in: the container interfaces the fluent calls hang on, the unit
- * type, text styles and the settings of page-image generation.
+ * The shared types of the stand-in: the container interfaces the fluent calls hang on, text
+ * styles and the settings of page-image generation.
  */
 namespace QuestPDF.Infrastructure;
 
@@ -17,11 +17,6 @@ public interface ITableCellContainer : IContainer
 
 /// <summary>Document.Create に渡される、ページ記述を並べる入れ物。</summary>
 public interface IDocumentContainer
-{
-}
-
-/// <summary>長さの単位の型。この代替は長さをすべてポイント（1/72 インチ）で受け取るので、値を持たない。</summary>
-public enum Unit
 {
 }
 

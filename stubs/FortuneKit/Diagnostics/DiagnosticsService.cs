@@ -23,12 +23,12 @@ public sealed class DiagnosticsService(IEnvironmentProbe probe) : IDiagnosticsSe
     public DiagnosticsReport Run()
     {
         EnvironmentSnapshot env = probe.Probe();
-        bool aiCapable = env.TotalMemoryBytes >= RecommendedMemoryBytes && env.ProcessorCount >= 4 && env.Avx2Supported;
+        bool aiCapable = env.TotalMemoryBytes >= RecommendedMemoryBytes && env.ProcessorCount >= 4 && env.VectorInstructionsSupported;
         var lines = new List<string>
         {
             $"OS: {env.OsDescription}（{env.Architecture}）",
             $"メモリ: {env.TotalMemoryBytes / (1024.0 * 1024 * 1024):F1} GB",
-            $"CPU: {env.ProcessorCount} コア / ベクトル命令 {(env.Avx2Supported ? "あり" : "なし")}",
+            $"CPU: {env.ProcessorCount} コア / ベクトル命令 {(env.VectorInstructionsSupported ? "あり" : "なし")}",
             env.DataFolderWritable
                 ? $"データフォルダ: 書き込み可（{env.DataFolder}）"
                 : $"データフォルダ: 書き込み不可（{env.DataFolder}）",

@@ -9,7 +9,7 @@ public sealed record EnvironmentSnapshot(
     string Architecture,
     int ProcessorCount,
     long TotalMemoryBytes,
-    bool Avx2Supported,
+    bool VectorInstructionsSupported,
     string DataFolder,
     bool DataFolderWritable);
 

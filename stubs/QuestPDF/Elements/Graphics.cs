@@ -104,16 +104,16 @@ internal sealed class SvgElement : Element
     {
         foreach (var e in parent.Elements())
         {
-            var a = Attributes(e, inherited);
+            var attributes = Attributes(e, inherited);
             double At(string name) => (string?)e.Attribute(name) is { } v ? Number(v) : 0;
-            var fill = Paint(a.GetValueOrDefault("fill", "#000000"));
-            var stroke = Paint(a.GetValueOrDefault("stroke", "none"));
-            var pen = stroke is { } s ? new XPen(s, a.TryGetValue("stroke-width", out var sw) ? Number(sw) : 1) : null;
+            var fill = Paint(attributes.GetValueOrDefault("fill", "#000000"));
+            var stroke = Paint(attributes.GetValueOrDefault("stroke", "none"));
+            var pen = stroke is { } s ? new XPen(s, attributes.TryGetValue("stroke-width", out var sw) ? Number(sw) : 1) : null;
             XBrush? brush = fill is { } f ? new XSolidBrush(f) : null;
             switch (e.Name.LocalName)
             {
                 case "g":
-                    DrawChildren(g, e, a);
+                    DrawChildren(g, e, attributes);
                     break;
                 case "rect":
                     var (rx, ry) = (At("rx"), At("ry"));
@@ -134,15 +134,15 @@ internal sealed class SvgElement : Element
                     break;
                 case "text":
                     if (brush is null || string.IsNullOrEmpty(e.Value)) break;
-                    var weight = a.GetValueOrDefault("font-weight", "normal") switch
+                    var weight = attributes.GetValueOrDefault("font-weight", "normal") switch
                     {
                         "bold" or "bolder" => 700,
                         var w when int.TryParse(w, out var n) => n,
                         _ => 400,
                     };
-                    var family = a.GetValueOrDefault("font-family")?.Split(',')[0].Trim().Trim('\'', '"');
-                    var font = FontManager.GetFont(family, a.TryGetValue("font-size", out var fs) ? Number(fs) : 16, weight);
-                    var format = a.GetValueOrDefault("text-anchor") switch
+                    var family = attributes.GetValueOrDefault("font-family")?.Split(',')[0].Trim().Trim('\'', '"');
+                    var font = FontManager.GetFont(family, attributes.TryGetValue("font-size", out var fs) ? Number(fs) : 16, weight);
+                    var format = attributes.GetValueOrDefault("text-anchor") switch
                     {
                         "middle" => XStringFormats.BaseLineCenter,
                         "end" => XStringFormats.BaseLineRight,

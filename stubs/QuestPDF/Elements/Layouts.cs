@@ -246,9 +246,9 @@ internal sealed class Table : Element
                     return (null, this);
                 }
 
-                var cut = Rows[0].Select(c => (c, c.Child.Split(CellWidth(c, widths), Math.Max(0, height - used), true))).ToList();
-                headRows = [cut.Select(x => (Cell)x.c.WithChild(x.Item2.Head ?? Empty.Instance)).ToList()];
-                tailRows[0] = cut.Select(x => (Cell)x.c.WithChild(x.Item2.Tail ?? Empty.Instance)).ToList();
+                var cut = Rows[0].Select(c => (c, Parts: c.Child.Split(CellWidth(c, widths), Math.Max(0, height - used), true))).ToList();
+                headRows = [cut.Select(x => (Cell)x.c.WithChild(x.Parts.Head ?? Empty.Instance)).ToList()];
+                tailRows[0] = cut.Select(x => (Cell)x.c.WithChild(x.Parts.Tail ?? Empty.Instance)).ToList();
             }
 
             return (Fragment(headRows), Fragment(tailRows));
